@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class BikeCollider : MonoBehaviour
+{
+
+
+    void OnCollisionEnter(Collision collision)
+    {
+        // Impact speed of this collision.
+        float smach = collision.relativeVelocity.magnitude;
+        
+        print("COLLISION WITH VELOCITY OF " + smach);
+    }
+}
