@@ -295,7 +295,7 @@ public class PlayerController : MonoBehaviour
                             Crashed(collision.collider.name);
                             if (collision.collider.gameObject.GetComponent<AutoVehicle>())
                             {//any but Main
-                                if (collision.collider.gameObject.GetComponent<AutoVehicle>().myAiType != AutoVehicle.agentType.Main)
+                                if (collision.collider.gameObject.GetComponent<AutoVehicle>().myAiType != AutoVehicle.aiType.Main)
                                 {
                                     collision.collider.gameObject.GetComponent<AutoVehicle>().RagdollStrike();
                                 }
@@ -312,7 +312,7 @@ public class PlayerController : MonoBehaviour
                 print("Crashed on a mustcrash tag " + collision.collider.name);
                 if (collision.collider.transform.parent.gameObject.GetComponent<AutoVehicle>())
                 {
-                    if (collision.collider.transform.parent.gameObject.GetComponent<AutoVehicle>().myAiType != AutoVehicle.agentType.Main)
+                    if (collision.collider.transform.parent.gameObject.GetComponent<AutoVehicle>().myAiType != AutoVehicle.aiType.Main)
                     {
                         collision.collider.transform.parent.gameObject.GetComponent<AutoVehicle>().RagdollStrike();
                     }

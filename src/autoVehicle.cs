@@ -13,7 +13,7 @@ public class AutoVehicle : MonoBehaviour {
     public float triggerDist = 2;
     public int xoffset = 1;
     public int yoffset = 1;
-    public enum aiType { car, bicycle, human }
+    public enum aiType { car, bicycle, human, Main }
     public aiType myAiType;
     public bool canRagdoll = true;
     float momentum = 0.6f;
