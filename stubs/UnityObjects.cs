@@ -290,7 +290,9 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             var co = new Coroutine(this, routine);
+            coroutines.RemoveAll(c => c.done);
             coroutines.Add(co);
+            Engine.running.Add(co);
             co.Advance();
             return co;
         }
@@ -315,23 +317,55 @@ namespace UnityEngine
         Transform _parent;
         [NonSerialized] internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
-        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
-        public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
+        // World values are cached until this transform or a parent changes.
+        [NonSerialized] bool worldValid;
+        [NonSerialized] Vector3 worldPosition, worldScale;
+        [NonSerialized] Quaternion worldRotation;
+        /// <summary>Counts the recomputations of the world values, so others can cache what they derive from them.</summary>
+        [NonSerialized] internal int worldVersion;
+
+        void Invalidate()
+        {
+            if (!worldValid) return;
+            worldValid = false;
+            foreach (Transform child in children) child.Invalidate();
+        }
+        void Refresh()
+        {
+            if (worldValid) return;
+            if (_parent == null)
+            {
+                worldPosition = _localPosition; worldRotation = _localRotation; worldScale = _localScale;
+            }
+            else
+            {
+                _parent.Refresh();
+                worldRotation = _parent.worldRotation * _localRotation;
+                worldScale = Vector3.Scale(_parent.worldScale, _localScale);
+                worldPosition = _parent.worldPosition + _parent.worldRotation * Vector3.Scale(_parent.worldScale, _localPosition);
+            }
+            worldValid = true;
+            worldVersion++;
+        }
+        internal int WorldVersion { get { Refresh(); return worldVersion; } }
+
+        public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; Invalidate(); } }
+        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; Invalidate(); } }
+        public Vector3 localScale { get { return _localScale; } set { _localScale = value; Invalidate(); } }
+        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 position
         {
-            get { return _parent == null ? _localPosition : _parent.TransformPoint(_localPosition); }
-            set { _localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
+            get { Refresh(); return worldPosition; }
+            set { localPosition = _parent == null ? value : _parent.InverseTransformPoint(value); }
         }
         public Quaternion rotation
         {
-            get { return _parent == null ? _localRotation : _parent.rotation * _localRotation; }
-            set { _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
+            get { Refresh(); return worldRotation; }
+            set { localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         }
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
-        public Vector3 lossyScale { get { return _parent == null ? _localScale : Vector3.Scale(_parent.lossyScale, _localScale); } }
+        public Vector3 lossyScale { get { Refresh(); return worldScale; } }
 
         public Vector3 forward { get { return rotation * Vector3.forward; } }
         public Vector3 up { get { return rotation * Vector3.up; } }
@@ -375,11 +409,13 @@ namespace UnityEngine
             if (_parent != null) _parent.children.Remove(this);
             _parent = newParent;
             if (_parent != null) _parent.children.Add(this);
+            worldValid = true;
+            Invalidate();
             if (!worldPositionStays) return;
             position = p;
             rotation = r;
             Vector3 ps = _parent == null ? Vector3.one : _parent.lossyScale;
-            _localScale = new Vector3(ps.x == 0 ? s.x : s.x / ps.x, ps.y == 0 ? s.y : s.y / ps.y, ps.z == 0 ? s.z : s.z / ps.z);
+            localScale = new Vector3(ps.x == 0 ? s.x : s.x / ps.x, ps.y == 0 ? s.y : s.y / ps.y, ps.z == 0 ? s.z : s.z / ps.z);
         }
 
         public bool IsChildOf(Transform other)

@@ -40,6 +40,8 @@ namespace UnityEngine
     {
         bool _enabled = true;
         public bool isTrigger;
+        [NonSerialized] internal int boxVersion = -1;
+        [NonSerialized] internal Bounds box, boxLocal;
         public bool enabled { get { return _enabled; } set { _enabled = value; } }
         public Rigidbody attachedRigidbody
         {
@@ -112,8 +114,18 @@ namespace UnityEngine
 
         internal static Bounds WorldBox(Collider c)
         {
-            Bounds local = c.LocalBox();
             Transform t = c.transform;
+            Bounds local = c.LocalBox();
+            int version = t.WorldVersion;
+            if (c.boxVersion == version && c.boxLocal.center == local.center && c.boxLocal.size == local.size) return c.box;
+            c.boxVersion = version;
+            c.boxLocal = local;
+            c.box = Box(local, t);
+            return c.box;
+        }
+
+        static Bounds Box(Bounds local, Transform t)
+        {
             Vector3 s = t.lossyScale;
             Vector3 ext = Vector3.Scale(local.extents, new Vector3(Math.Abs(s.x), Math.Abs(s.y), Math.Abs(s.z)));
             Quaternion r = t.rotation;
@@ -140,16 +152,7 @@ namespace UnityEngine
         {
             var list = new List<Collider>();
             foreach (Collider c in Engine.colliders)
-                if (c.Live && HasBox(c)) list.Add(c);
-            return list;
-        }
-
-        /// <summary>The colliders that move with a body: on its object and children without a body of their own.</summary>
-        static List<Collider> BodyColliders(Rigidbody rb, List<Collider> live)
-        {
-            var list = new List<Collider>();
-            foreach (Collider c in live)
-                if (c.attachedRigidbody == rb) list.Add(c);
+                if (HasBox(c) && c.Live) list.Add(c);
             return list;
         }
 
@@ -157,43 +160,55 @@ namespace UnityEngine
         {
             List<Collider> live = LiveColliders();
             var owner = new Dictionary<Collider, Rigidbody>();
-            foreach (Collider c in live) owner[c] = c.attachedRigidbody;
+            var own = new Dictionary<Rigidbody, List<Collider>>();
             var boxes = new Dictionary<Collider, Bounds>();
-            foreach (Collider c in live) boxes[c] = WorldBox(c);
+            foreach (Collider c in live)
+            {
+                Rigidbody rb = c.attachedRigidbody;
+                owner[c] = rb;
+                boxes[c] = WorldBox(c);
+                if (rb == null) continue;
+                if (!own.TryGetValue(rb, out var list)) own[rb] = list = new List<Collider>();
+                list.Add(c);
+            }
 
-            var moved = new List<Rigidbody>();
+            var moved = new HashSet<Rigidbody>();
             foreach (Rigidbody rb in Engine.bodies.ToArray())
             {
                 if (rb.destroyed || !rb.gameObject.activeInHierarchy) continue;
                 Integrate(rb, dt);
                 moved.Add(rb);
-                var own = new List<Collider>();
-                foreach (Collider c in live) if (owner[c] == rb) { own.Add(c); boxes[c] = WorldBox(c); }
-                if (!rb.isKinematic && own.Count > 0) RestOnGround(rb, own, live, owner, boxes);
+                if (!own.TryGetValue(rb, out var mine)) continue;
+                foreach (Collider c in mine) boxes[c] = WorldBox(c);
+                if (!rb.isKinematic) RestOnGround(rb, mine, live, owner, boxes);
             }
 
             var now = new HashSet<(Collider, Collider)>();
             var pending = new List<Action>();
-            foreach (Rigidbody rb in moved)
-                foreach (Collider a in live)
+            foreach (var entry in own)
+            {
+                Rigidbody rb = entry.Key;
+                if (!moved.Contains(rb)) continue;
+                foreach (Collider a in entry.Value)
                 {
-                    if (owner[a] != rb) continue;
+                    Bounds ab = boxes[a];
                     foreach (Collider b in live)
                     {
-                        if (b == a || owner[b] == rb) continue;
                         Rigidbody other = owner[b];
+                        if (other == rb || b == a) continue;
                         if (other != null && moved.Contains(other) && other.GetHashCode() < rb.GetHashCode()) continue;
-                        if (!Overlap(boxes[a], boxes[b], 0.001f)) continue;
+                        if (!Overlap(ab, boxes[b], 0.001f)) continue;
                         bool trigger = a.isTrigger || b.isTrigger;
                         if (!trigger && rb.isKinematic && (other == null || other.isKinematic)) continue;
                         var pair = (a, b);
                         now.Add(pair);
                         if (touching.Contains(pair)) continue;
                         Collider ca = a, cb = b;
-                        Rigidbody ra = rb, rbb = other;
-                        pending.Add(() => Contact(ca, ra, cb, rbb, trigger, dt));
+                        Rigidbody rother = other;
+                        pending.Add(() => Contact(ca, rb, cb, rother, trigger, dt));
                     }
                 }
+            }
             touching.Clear();
             touching.UnionWith(now);
             foreach (Action contact in pending) contact();
@@ -301,7 +316,7 @@ namespace UnityEngine
             float best = float.MaxValue;
             foreach (Collider c in Engine.colliders)
             {
-                if (!c.Live || !HasBox(c)) continue;
+                if (!HasBox(c) || !c.Live) continue;
                 if (RayBox(ray, WorldBox(c), out float d) && d <= maxDistance && d < best)
                 {
                     best = d;
@@ -318,7 +333,7 @@ namespace UnityEngine
             var ray = new Ray(origin, direction);
             foreach (Collider c in Engine.colliders)
             {
-                if (!c.Live || !HasBox(c)) continue;
+                if (!HasBox(c) || !c.Live) continue;
                 Bounds b = WorldBox(c);
                 b = new Bounds(b.center, b.size + Vector3.one * (radius * 2f));
                 bool inside = Contains(b, origin);
