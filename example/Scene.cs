@@ -399,6 +399,7 @@ public class Scene
         camRig.camTiltNull = Obj("TiltNull", cameraRig);
         camRig.cam = Obj("Camera", camRig.camTiltNull);
         Add<Camera>(camRig.cam).fieldOfView = 90f;
+        camRig.currentFov = 90;
         camRig.fpvNull = Obj("FpvNull", playerObject, new Vector3(0, 1.6f, 0));
         GameObject gui = Obj("Gui", camRig.cam);
         camRig.pointerArrow = Obj("PointerArrow", gui);

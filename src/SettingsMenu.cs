@@ -67,6 +67,7 @@ public class SettingsMenu : MonoBehaviour {
 	void UpdateValues (bool clickNext) {
 		
 		if (Time.time - lastPress > 0.3f) {
+			lastPress = Time.time;
 
 			switch (thisButton) {
 				

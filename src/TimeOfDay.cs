@@ -91,7 +91,7 @@ public class TimeOfDay : MonoBehaviour {
 		// Maps red 0 to 1 onto minLight to maxLight, e.g. 0.5 gives 0.35 with the defaults.
 		sunLight.intensity = Mathf.Lerp(minLight,maxLight,lightBrightness.Evaluate(dayTime).r);
 
-        if (_player.acidMode) {
+        if (_player.acidMode.activeSelf) {
             RenderSettings.fogColor = acidFogCol;
         } else {            
             RenderSettings.fogColor = fogColor.Evaluate(dayTime);
