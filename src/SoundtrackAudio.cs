@@ -15,8 +15,7 @@ public class SoundtrackAudio : MonoBehaviour {
 	void Update () {
 		// When a track ends, the next one plays in order and wraps to 0 after the last.
 		if (!_audio.isPlaying) {
-            whichTrack = (whichTrack+1) % trackList.Length;
-			PlayTrack(whichTrack);
+			PlayTrack((whichTrack+1) % trackList.Length);
 		}
 	}
 
