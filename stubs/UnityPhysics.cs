@@ -280,7 +280,6 @@ namespace UnityEngine
             float keep = Math.Max(0f, 1f - 5f * Time.fixedDeltaTime);
             rb.velocity = new Vector3(v.x * keep, v.y, v.z * keep);
             rb.angularVelocity = Vector3.zero;
-            rb.motion = new Vector3(rb.motion.x, Math.Max(0, rb.motion.y), rb.motion.z);
         }
 
         static void Contact(Collider a, Rigidbody ra, Collider b, Rigidbody rb, bool trigger, float dt)
