@@ -4,13 +4,23 @@ using UnityEngine.Advertisements;
 using UnityEngine.Analytics;
 using Xunit;
 
-public class ServicesTests : GameTest
+public class ServicesTests : GameTest, System.IDisposable
 {
-    static string Reply(string text)
+    readonly System.Collections.Generic.List<string> replies = new System.Collections.Generic.List<string>();
+
+    /// <summary>A reply file of the server stand-in, in the temp folder, as a file:// address.</summary>
+    string Reply(string text)
     {
         string path = Path.Combine(Path.GetTempPath(), "citybike-reply-" + System.Guid.NewGuid() + ".txt");
         File.WriteAllText(path, text);
+        replies.Add(path);
         return Scene.FileUrl(path);
+    }
+
+    void System.IDisposable.Dispose()
+    {
+        Dispose();
+        foreach (string path in replies) File.Delete(path);
     }
 
     void Crash()
