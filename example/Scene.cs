@@ -523,6 +523,8 @@ public class Scene
         roads.player = player;
         roads._timeOfDay = timeOfDay;
         roads._outerWorld = countryside;
+        // The city is centred on the origin with an even width, so a position maps onto its cell with no extra offset.
+        roads.xOfst = roads.yOfst = 0;
         roads.carDespawnDistance = 60f;
         roads.maxVehicles = 25;
         roads.maxBicycles = 15;
@@ -625,6 +627,9 @@ public class Scene
         v.player = player;
         v._cityMaker = city;
         v.lockWhichAxis = AutoVehicle.lockAxis.lockXandZ;
+        v.xoffset = v.yoffset = 0;
+        // Degrees a second at full turn momentum; the code's default of 1 could never take a corner.
+        v.turnSpeed = 50f;
         v._looker = Obj("Looker", root);
         v.tilter = Obj("Tilter", root);
         GameObject model = Obj("Model", v.tilter);

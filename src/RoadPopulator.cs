@@ -534,6 +534,7 @@ public class RoadPopulator : MonoBehaviour
                                 vehicle.name = "Car " + Time.time;
                                 AutoVehicle v = vehicle.GetComponent<AutoVehicle>();
                                 v.myVehicleIndex = i;
+                                v.xCell = x; v.yCell = y;
                                 v._cityMaker = _cityMaker;
                                 v.player = player;
                                 v.halted = false;
@@ -597,6 +598,7 @@ public class RoadPopulator : MonoBehaviour
                                     v1.player = player;
                                     v1.halted = false;
                                     v1.myVehicleIndex = i;
+                                    v1.xCell = x; v1.yCell = y;
                                     v1.currentTarget = node.bicycleSpawns[(whichSpawn % node.bicycleSpawns.Length)].GetComponent<GoalData>().nextGoal;
                                     v1.transform.LookAt(v1.currentTarget.transform.position);
                                     v1.transform.localEulerAngles = new Vector3(0f, v1.transform.localEulerAngles.y, 0f);
@@ -651,6 +653,7 @@ public class RoadPopulator : MonoBehaviour
                                         v1.ragdollMode = false;
                                         v1._ragdollController.DeactivateRagdoll();
                                         v1.myVehicleIndex = i;
+                                        v1.xCell = x; v1.yCell = y;
                                         v1._cityMaker = _cityMaker;
                                         v1.player = player;
                                         v1.halted = false;

@@ -403,19 +403,13 @@ public class AutoVehicle : MonoBehaviour {
                 Debug.DrawRay(origin, fwd * rayLength, Color.red);
             }
 
-            // Any hit that is not a waypoint halts the vehicle; only the last ray's result counts,
-            // as each ray overwrites tempHalt.
-            tempHalt = detected.collider && !detected.collider.GetComponent<GoalData>();
+            // Any hit that is not a waypoint halts the vehicle, whichever ray meets it.
+            tempHalt |= detected.collider && !detected.collider.GetComponent<GoalData>();
 
 
 
             if (detected.collider)
             {
-
-                if (detected.collider.GetComponent<GoalData>())
-                {
-                    tempHalt = false;
-                }
 
                 if (detected.collider.CompareTag("Player"))
                 {
