@@ -1164,11 +1164,11 @@ public class PlayerController : MonoBehaviour
             // 10.
             if (UnityEngine.Random.Range(0, 10) > 5)
             {
-                transform.position = new Vector3(_cityMaker._outsideCells.xRoadA * _cityMaker.zScale, 1, (_cityMaker.cityWidth / 2) * _cityMaker.zScale);
+                transform.position = new Vector3((_cityMaker._outsideCells.xRoadA - (_cityMaker.cityWidth - 1) / 2f) * _cityMaker.zScale, 1, (_cityMaker.cityWidth / 2) * _cityMaker.zScale);
             }
             else
             {
-                transform.position = new Vector3(_cityMaker._outsideCells.xRoadB * _cityMaker.zScale, 1, -_cityMaker.cityWidth / 2 * _cityMaker.zScale);
+                transform.position = new Vector3((_cityMaker._outsideCells.xRoadB - (_cityMaker.cityWidth - 1) / 2f) * _cityMaker.zScale, 1, -_cityMaker.cityWidth / 2 * _cityMaker.zScale);
             }
         }
         if (momentum <= 0.01f && idle == false && freezeControls == false && ragdollMode == false)
