@@ -186,7 +186,7 @@ public class PlayerController : MonoBehaviour
             // collider several times advances only one level.
             if (Time.time - lastDestinationCollision > 5)
             {
-                ReportCheckpoint(currentLevel, Time.time - lastDestinationCollision, spawnTime);
+                ReportCheckpoint(currentLevel, Time.time - lastDestinationCollision, Time.time - spawnTime);
                 lastDestinationCollision = Time.time;
                 switch (currentLevel)
                 {
@@ -485,9 +485,7 @@ public class PlayerController : MonoBehaviour
 
        
         autoDrive = false;
-        // Sends the spawn timestamp, not the time since spawn, even though the analytics field is
-        // called timeSinceSpawn.
-        ReportCrashed(colName, spawnTime);
+        ReportCrashed(colName, Time.time - spawnTime);
         Handheld.Vibrate();
         if (closeCallGrpahic.GetComponent<iTween>())
         {
