@@ -1109,7 +1109,6 @@ public class PlayerController : MonoBehaviour
         // finished.
         spawnTime = Time.time;
         yield return new WaitForFixedUpdate();
-        finishedStory = false;
         beachedFor = 0f;
         ragdollMode = false;
         momentum = 0;
