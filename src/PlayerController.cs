@@ -186,7 +186,7 @@ public class PlayerController : MonoBehaviour
             // collider several times advances only one level.
             if (Time.time - lastDestinationCollision > 5)
             {
-                ReportCheckpoint(currentLevel, Time.time - lastDestinationCollision, spawnTime);
+                ReportCheckpoint(currentLevel, Time.time - lastDestinationCollision, Time.time - spawnTime);
                 lastDestinationCollision = Time.time;
                 switch (currentLevel)
                 {
@@ -485,9 +485,7 @@ public class PlayerController : MonoBehaviour
 
        
         autoDrive = false;
-        // Sends the spawn timestamp, not the time since spawn, even though the analytics field is
-        // called timeSinceSpawn.
-        ReportCrashed(colName, spawnTime);
+        ReportCrashed(colName, Time.time - spawnTime);
         Handheld.Vibrate();
         if (closeCallGrpahic.GetComponent<iTween>())
         {
@@ -1111,7 +1109,6 @@ public class PlayerController : MonoBehaviour
         // finished.
         spawnTime = Time.time;
         yield return new WaitForFixedUpdate();
-        finishedStory = false;
         beachedFor = 0f;
         ragdollMode = false;
         momentum = 0;
@@ -1164,11 +1161,11 @@ public class PlayerController : MonoBehaviour
             // 10.
             if (UnityEngine.Random.Range(0, 10) > 5)
             {
-                transform.position = new Vector3(_cityMaker._outsideCells.xRoadA * _cityMaker.zScale, 1, (_cityMaker.cityWidth / 2) * _cityMaker.zScale);
+                transform.position = new Vector3((_cityMaker._outsideCells.xRoadA - (_cityMaker.cityWidth - 1) / 2f) * _cityMaker.zScale, 1, (_cityMaker.cityWidth / 2) * _cityMaker.zScale);
             }
             else
             {
-                transform.position = new Vector3(_cityMaker._outsideCells.xRoadB * _cityMaker.zScale, 1, -_cityMaker.cityWidth / 2 * _cityMaker.zScale);
+                transform.position = new Vector3((_cityMaker._outsideCells.xRoadB - (_cityMaker.cityWidth - 1) / 2f) * _cityMaker.zScale, 1, -_cityMaker.cityWidth / 2 * _cityMaker.zScale);
             }
         }
         if (momentum <= 0.01f && idle == false && freezeControls == false && ragdollMode == false)
