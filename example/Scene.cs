@@ -436,6 +436,7 @@ public class Scene
         player.menuText = Add<TextMesh>(menuTextObject);
         var dialogue = Add<DialogueText>(menuTextObject);
         dialogue.txt = player.menuText;
+        dialogue.currentDialogueText = "Tap the lower part of the screen to start riding.";
         dialogue.showOnComplete = Obj("ShowOnComplete", startMenu, null, false);
         player.levelText = Add<TextMesh>(Obj("LevelText", startMenu));
         player.continueButton = Obj("ContinueButton", startMenu);
