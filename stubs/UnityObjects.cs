@@ -60,7 +60,7 @@ namespace UnityEngine
 
         static GameObject CloneHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
-            var go = new GameObject(source.name, source.activeSelf, null);
+            var go = new GameObject(source.name, source.activeSelf);
             go.tag = source.tag;
             map[source] = go;
             foreach (Component comp in source.components)
@@ -89,7 +89,7 @@ namespace UnityEngine
                 bool engineLevel = t.Assembly == typeof(Object).Assembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly) continue;
+                    if (f.IsDefined(typeof(NonSerializedAttribute)) || f.IsInitOnly) continue;
                     // The game's scripts are copied as Unity serializes them: public or [SerializeField] fields.
                     if (!engineLevel && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
                     if (!engineType && engineLevel && f.DeclaringType != typeof(Behaviour)) continue;
@@ -132,7 +132,7 @@ namespace UnityEngine
                 foreach (object item in list) copy.Add(CopyValue(item, map));
                 return copy;
             }
-            if (type.IsClass && type != typeof(string) && type.IsSerializable && !(value is Delegate))
+            if (type.IsClass && type != typeof(string) && type.IsDefined(typeof(SerializableAttribute), false) && !(value is Delegate))
             {
                 object copy = Activator.CreateInstance(type);
                 foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -152,11 +152,12 @@ namespace UnityEngine
         public GameObject gameObject { get { return this; } }
 
         public GameObject() : this("New Game Object") { }
-        public GameObject(string name) : this(name, true, null)
+        public GameObject(string name) : this(name, true)
         {
             Engine.Activate(this);
         }
-        internal GameObject(string name, bool active, object unused)
+        /// <summary>A clone's object: not woken until its whole hierarchy is built.</summary>
+        internal GameObject(string name, bool active)
         {
             this.name = name;
             _activeSelf = active;
