@@ -251,6 +251,8 @@ namespace UnityEngine
     public class Component : Object
     {
         [NonSerialized] internal GameObject _gameObject;
+        /// <summary>Creation order, for a fixed order wherever the engine pairs components.</summary>
+        [NonSerialized] internal int id;
         public GameObject gameObject { get { return _gameObject; } }
         public Transform transform { get { return _gameObject.transform; } }
         public override string name { get { return _gameObject.name; } set { _gameObject.name = value; } }

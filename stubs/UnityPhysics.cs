@@ -196,7 +196,7 @@ namespace UnityEngine
                     {
                         Rigidbody other = owner[b];
                         if (other == rb || b == a) continue;
-                        if (other != null && moved.Contains(other) && other.GetHashCode() < rb.GetHashCode()) continue;
+                        if (other != null && moved.Contains(other) && other.id < rb.id) continue;
                         if (!Overlap(ab, boxes[b], 0.001f)) continue;
                         bool trigger = a.isTrigger || b.isTrigger;
                         if (!trigger && rb.isKinematic && (other == null || other.isKinematic)) continue;
