@@ -292,7 +292,7 @@ namespace UnityEngine
 
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var co = new Coroutine(this, routine);
+            var co = new Coroutine(routine);
             coroutines.RemoveAll(c => c.done);
             coroutines.Add(co);
             Engine.running.Add(co);

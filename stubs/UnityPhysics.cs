@@ -108,7 +108,6 @@ namespace UnityEngine
     {
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
-        const float restTolerance = 0.05f;
 
         internal static void Reset() { touching.Clear(); gravity = new Vector3(0, -9.81f, 0); }
 
@@ -161,12 +160,10 @@ namespace UnityEngine
             List<Collider> live = LiveColliders();
             var owner = new Dictionary<Collider, Rigidbody>();
             var own = new Dictionary<Rigidbody, List<Collider>>();
-            var boxes = new Dictionary<Collider, Bounds>();
             foreach (Collider c in live)
             {
                 Rigidbody rb = c.attachedRigidbody;
                 owner[c] = rb;
-                boxes[c] = WorldBox(c);
                 if (rb == null) continue;
                 if (!own.TryGetValue(rb, out var list)) own[rb] = list = new List<Collider>();
                 list.Add(c);
@@ -178,9 +175,7 @@ namespace UnityEngine
                 if (rb.destroyed || !rb.gameObject.activeInHierarchy) continue;
                 Integrate(rb, dt);
                 moved.Add(rb);
-                if (!own.TryGetValue(rb, out var mine)) continue;
-                foreach (Collider c in mine) boxes[c] = WorldBox(c);
-                if (!rb.isKinematic) RestOnGround(rb, mine, live, owner, boxes);
+                if (!rb.isKinematic && own.TryGetValue(rb, out var mine)) RestOnGround(rb, mine, live, owner);
             }
 
             var now = new HashSet<(Collider, Collider)>();
@@ -191,13 +186,13 @@ namespace UnityEngine
                 if (!moved.Contains(rb)) continue;
                 foreach (Collider a in entry.Value)
                 {
-                    Bounds ab = boxes[a];
+                    Bounds ab = WorldBox(a);
                     foreach (Collider b in live)
                     {
                         Rigidbody other = owner[b];
                         if (other == rb || b == a) continue;
                         if (other != null && moved.Contains(other) && other.id < rb.id) continue;
-                        if (!Overlap(ab, boxes[b], 0.001f)) continue;
+                        if (!Overlap(ab, WorldBox(b), 0.001f)) continue;
                         bool trigger = a.isTrigger || b.isTrigger;
                         if (!trigger && rb.isKinematic && (other == null || other.isKinematic)) continue;
                         var pair = (a, b);
@@ -205,7 +200,7 @@ namespace UnityEngine
                         if (touching.Contains(pair)) continue;
                         Collider ca = a, cb = b;
                         Rigidbody rother = other;
-                        pending.Add(() => Contact(ca, rb, cb, rother, trigger, dt));
+                        pending.Add(() => Contact(ca, rb, cb, rother, trigger));
                     }
                 }
             }
@@ -252,17 +247,17 @@ namespace UnityEngine
         }
 
         /// <summary>A body that sinks into the top of a solid box below it is set on that box.</summary>
-        static void RestOnGround(Rigidbody rb, List<Collider> own, List<Collider> live, Dictionary<Collider, Rigidbody> owner, Dictionary<Collider, Bounds> boxes)
+        static void RestOnGround(Rigidbody rb, List<Collider> own, List<Collider> live, Dictionary<Collider, Rigidbody> owner)
         {
             float lift = 0f;
             foreach (Collider a in own)
             {
                 if (a.isTrigger) continue;
-                Bounds ab = boxes[a];
+                Bounds ab = WorldBox(a);
                 foreach (Collider b in live)
                 {
                     if (b.isTrigger || owner[b] == rb || (owner[b] != null && owner[b].transform.IsChildOf(rb.transform))) continue;
-                    Bounds bb = boxes[b];
+                    Bounds bb = WorldBox(b);
                     if (!Overlap(ab, bb)) continue;
                     float top = bb.max.y;
                     float depth = top - ab.min.y;
@@ -273,7 +268,6 @@ namespace UnityEngine
             if (lift <= 0) return;
             Transform t = rb.transform;
             t.position += new Vector3(0, lift, 0);
-            foreach (Collider c in own) boxes[c] = WorldBox(c);
             Vector3 v = rb.velocity;
             if (v.y < 0) v.y = 0;
             // Resting contact: the ground's friction slows sliding and stops spinning.
@@ -282,7 +276,7 @@ namespace UnityEngine
             rb.angularVelocity = Vector3.zero;
         }
 
-        static void Contact(Collider a, Rigidbody ra, Collider b, Rigidbody rb, bool trigger, float dt)
+        static void Contact(Collider a, Rigidbody ra, Collider b, Rigidbody rb, bool trigger)
         {
             Vector3 va = ra != null ? ra.motion : Vector3.zero;
             Vector3 vb = rb != null ? rb.motion : Vector3.zero;

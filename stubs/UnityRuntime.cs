@@ -12,7 +12,6 @@ namespace UnityEngine
         public static float time, deltaTime, fixedTime, timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
         public static int frameCount;
-        internal static bool inFixedStep;
         static float levelLoadTime;
         public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
         internal static void Reset()
@@ -20,7 +19,6 @@ namespace UnityEngine
             time = deltaTime = fixedTime = levelLoadTime = 0f;
             timeScale = 1f;
             frameCount = 0;
-            inFixedStep = false;
         }
     }
 
