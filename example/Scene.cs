@@ -120,7 +120,7 @@ public class Scene
             if (Array.IndexOf(leaveEmpty, f.Name) >= 0) continue;
             object value = f.GetValue(script);
             Type t = f.FieldType;
-            if (t.IsArray && (value == null || ((Array)value).Length == 0) && Placeholder(t.GetElementType(), null, null) != null)
+            if (t.IsArray && (value == null || ((Array)value).Length == 0) && placeholderTypes.Contains(t.GetElementType()))
             {
                 var array = Array.CreateInstance(t.GetElementType(), arrayLength);
                 for (int i = 0; i < arrayLength; i++) array.SetValue(Placeholder(t.GetElementType(), f.Name + " " + i, script), i);
@@ -148,11 +148,11 @@ public class Scene
         }
     }
 
-    /// <summary>A blank of the type, or null for a type that gets none; with no owner it only answers which.</summary>
+    static readonly HashSet<Type> placeholderTypes = new HashSet<Type> { typeof(GameObject), typeof(Mesh), typeof(Material), typeof(AudioClip), typeof(TextMesh) };
+
+    /// <summary>A blank of the type, or null for a type that gets none.</summary>
     static object Placeholder(Type t, string name, Component owner)
     {
-        bool known = t == typeof(GameObject) || t == typeof(Mesh) || t == typeof(Material) || t == typeof(AudioClip) || t == typeof(TextMesh);
-        if (!known || owner == null) return known ? (object)true : null;
         if (t == typeof(GameObject)) return Obj(name, owner.gameObject);
         if (t == typeof(Mesh)) return new Mesh { name = name };
         if (t == typeof(Material)) return new Material { name = name };

@@ -614,37 +614,21 @@ namespace UnityEngine
 
         public Color Evaluate(float time)
         {
-            Color c = Color.white;
-            GradientColorKey[] ck = m_ColorKeys;
-            if (ck.Length > 0)
-            {
-                if (time <= ck[0].time) c = ck[0].color;
-                else if (time >= ck[ck.Length - 1].time) c = ck[ck.Length - 1].color;
-                else
-                {
-                    int i = 0;
-                    while (time > ck[i + 1].time) i++;
-                    float span = ck[i + 1].time - ck[i].time;
-                    float t = span > 0f ? (time - ck[i].time) / span : 1f;
-                    c = Color.Lerp(ck[i].color, ck[i + 1].color, t);
-                }
-            }
-            float alpha = 1f;
-            GradientAlphaKey[] ak = m_AlphaKeys;
-            if (ak.Length > 0)
-            {
-                if (time <= ak[0].time) alpha = ak[0].alpha;
-                else if (time >= ak[ak.Length - 1].time) alpha = ak[ak.Length - 1].alpha;
-                else
-                {
-                    int i = 0;
-                    while (time > ak[i + 1].time) i++;
-                    float span = ak[i + 1].time - ak[i].time;
-                    float t = span > 0f ? (time - ak[i].time) / span : 1f;
-                    alpha = ak[i].alpha + (ak[i + 1].alpha - ak[i].alpha) * t;
-                }
-            }
-            return new Color(c.r, c.g, c.b, alpha);
+            Color c = Sample(time, Array.ConvertAll(m_ColorKeys, k => k.time), Array.ConvertAll(m_ColorKeys, k => k.color));
+            Color a = Sample(time, Array.ConvertAll(m_AlphaKeys, k => k.time), Array.ConvertAll(m_AlphaKeys, k => new Color(k.alpha, k.alpha, k.alpha, k.alpha)));
+            return new Color(c.r, c.g, c.b, a.a);
+        }
+
+        // Linear blend between the keys around time (sorted by time); white with no keys.
+        static Color Sample(float time, float[] times, Color[] values)
+        {
+            if (values.Length == 0) return Color.white;
+            if (time <= times[0]) return values[0];
+            if (time >= times[times.Length - 1]) return values[values.Length - 1];
+            int i = 0;
+            while (time > times[i + 1]) i++;
+            float span = times[i + 1] - times[i];
+            return Color.Lerp(values[i], values[i + 1], span > 0f ? (time - times[i]) / span : 1f);
         }
     }
 }
