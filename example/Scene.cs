@@ -76,6 +76,9 @@ public class Scene
         return box;
     }
 
+    /// <summary>A small trigger box, as a clickable object needs one for OnMouseDown.</summary>
+    static void Button(GameObject go) { Box(go, Vector3.zero, new Vector3(0.1f, 0.05f, 0.01f), true); }
+
     static MeshRenderer Renderer(GameObject go, int materialCount = 1)
     {
         var r = go.AddComponent<MeshRenderer>();
@@ -200,9 +203,10 @@ public class Scene
 
     void CreateCity()
     {
-        // Big enough that every seed gives a few parking lots (start, destination, quest and story lots).
-        city.cityWidth = 50;
-        city.cityHeight = 50;
+        // Big enough for the whole story on every seed: over 400 seeds this gave 9 to 34 parking lots,
+        // about 19 on average (the story needs 6: start, destination and four more destinations).
+        city.cityWidth = 90;
+        city.cityHeight = 90;
         city.parkingLotFrequency = 3;
         city.zScale = 10f;
         city.player = playerObject;
@@ -407,6 +411,7 @@ public class Scene
         camRig.textPos = Obj("FpsText", gui);
         camRig.bigMap = Obj("BigMap", gui);
         mapToggle = Obj("MapToggle", gui);
+        Button(mapToggle);
         Add<ToggleMenuVis>(mapToggle).menuNull = camRig.bigMap;
 
         GameObject minimapObject = Obj("MinimapCamera");
@@ -462,7 +467,6 @@ public class Scene
         saveData.settingsMenu = settingsMenuObject;
         saveData._camRig = camRig;
         GameObject instructionsGroup = Obj("InstructionsButtonGroup", settingsMenuObject);
-        var all = new List<SettingsMenu>();
         foreach (SettingsMenu.buttonType type in Enum.GetValues(typeof(SettingsMenu.buttonType)))
         {
             GameObject b = Obj(type + "Button", type == SettingsMenu.buttonType.showInstructions ? instructionsGroup : settingsMenuObject);
@@ -474,22 +478,26 @@ public class Scene
             button.buttonValueText = Add<TextMesh>(Obj("Value", b));
             button.fillGraphic = Obj("Fill", b, null, false);
             button.menu = type == SettingsMenu.buttonType.showInstructions ? instructions : settingsMenuObject;
+            Button(b);
             buttons[type] = button;
-            all.Add(button);
         }
-        saveData.menuButtons = all.ToArray();
+        // The load refreshes the buttons that show a saved value; the action buttons stay out of it.
+        saveData.menuButtons = Array.ConvertAll(new[] { SettingsMenu.buttonType.fps, SettingsMenu.buttonType.quality, SettingsMenu.buttonType.shadows,
+            SettingsMenu.buttonType.music, SettingsMenu.buttonType.sfx, SettingsMenu.buttonType.fov }, type => buttons[type]);
         player.shadowSetting = buttons[SettingsMenu.buttonType.shadows];
 
         foreach (string name in new[] { "statusText", "speedText", "kmText" })
             typeof(PlayerController).GetField(name).SetValue(player, Add<TextMesh>(Obj(name, camRig.cam)));
-        player.closeCallGrpahic = Obj("CloseCall", camRig.cam);
-        player.closeCallGrpahicGold = Obj("CloseCallGold", camRig.cam);
+        player.closeCallGrpahic = Obj("CloseCall", camRig.cam, null, false);
+        player.closeCallGrpahicGold = Obj("CloseCallGold", camRig.cam, null, false);
         Add<ScaleUpOnWake>(player.closeCallGrpahic);
         Add<ScaleUpOnWake>(player.closeCallGrpahicGold);
 
         player.suggestWebStore = Obj("SuggestWebStore", camRig.cam);
         Add<ShoppingLink>(player.suggestWebStore);
+        Button(player.suggestWebStore);
         bandLink = Obj("BandLink", camRig.cam);
+        Button(bandLink);
         var band = Add<ShoppingLink>(bandLink);
         band.isBandLink = true;
         band.webURL = "https://studio.example/band";
@@ -712,7 +720,11 @@ public class Scene
         ads._player = player;
         ads.serverAddress = FileUrl(Path.Combine(ServerFolder, "ad-settings.txt"));
 
-        GameObject check = Obj("VersionCheck", cameraRig);
+        // The version check sits before an overlay camera of its own that stays put, so the modal's
+        // world-space slide ends in view.
+        GameObject overlay = Obj("OverlayCamera", null, new Vector3(0, 1000, 0));
+        Add<Camera>(overlay);
+        GameObject check = Obj("VersionCheck", overlay, new Vector3(0, 0, 1));
         versionModal = Add<VersionModal>(check);
         versionModal.serverAddress = FileUrl(Path.Combine(ServerFolder, "version-check.txt"));
         modal = Obj("Modal", check);
@@ -722,6 +734,7 @@ public class Scene
         foreach (ModalButton.modalButtonValues value in Enum.GetValues(typeof(ModalButton.modalButtonValues)))
         {
             var b = Add<ModalButton>(Obj(value + "Button", modal));
+            Button(b.gameObject);
             b.thisButton = value;
             b._versionModal = versionModal;
             modalButtons[value] = b;

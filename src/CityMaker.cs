@@ -1658,7 +1658,9 @@ public class CityMaker : MonoBehaviour
 		UpdateParkingList ();
 
 		// At least one parking lot is required, or these lookups throw. With 20 lots, start,
-		// destination and quest take lots 5, 14 and 9.
+		// destination and quest take lots 5, 14 and 9. From level 2 on the story keeps its own.
+		if (player.GetComponent<PlayerController> ().currentLevel == 0 || player.GetComponent<PlayerController> ().currentLevel == 1)
+		{
 		int startSpawn = (int)(parkingList.Count * 0.25f);
 		startingSpawnIndex = parkingList [startSpawn];
 
@@ -1668,6 +1670,7 @@ public class CityMaker : MonoBehaviour
 
 		whichQuestLot = (int)((parkingList.Count - 1)  * 0.5f);
 		questIndex = parkingList [whichQuestLot];
+		}
 
 
 		// The prefab is activated while cloning so the clones start active, then hidden again.
@@ -1742,7 +1745,9 @@ public class CityMaker : MonoBehaviour
 			}
 		}
 
-		// populate the story locations once all has been created
+		// populate the story locations once all has been created; from level 2 on the story list stays as the checkpoints left it
+		if (player.GetComponent<PlayerController> ().currentLevel == 0 || player.GetComponent<PlayerController> ().currentLevel == 1)
+		{
 		storySpawnLocations.Clear ();
 
 		for (int i = 0; i < parkingList.Count; i++)
@@ -1752,6 +1757,7 @@ public class CityMaker : MonoBehaviour
 			{
 				storySpawnLocations.Add (parkingList [i]);
 			}
+		}
 		}
 
 		if (player.GetComponent<PlayerController> ().currentLevel == 0 || player.GetComponent<PlayerController> ().currentLevel == 1)

@@ -1288,6 +1288,7 @@ public class PlayerController : MonoBehaviour
         // run only when controls are not frozen.
         if (freezeControls==true)
         {
+            oldPosition = transform.position;
             return;
         }
 

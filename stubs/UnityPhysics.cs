@@ -109,7 +109,24 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0, -9.81f, 0);
         static readonly HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
-        internal static void Reset() { touching.Clear(); gravity = new Vector3(0, -9.81f, 0); }
+        internal static void Reset() { touching.Clear(); gravity = new Vector3(0, -9.81f, 0); boxedFrame = -1; }
+
+        // What a query looks at: the colliders that had a box at the frame's first query, and any
+        // added since, so the thousands of boxless tile colliders are passed over once a frame.
+        static readonly List<Collider> boxed = new List<Collider>();
+        static int boxedFrame = -1, boxedUpTo;
+        static IEnumerable<Collider> Candidates()
+        {
+            if (boxedFrame != Time.frameCount)
+            {
+                boxedFrame = Time.frameCount;
+                boxed.Clear();
+                foreach (Collider c in Engine.colliders) if (HasBox(c)) boxed.Add(c);
+                boxedUpTo = Engine.colliders.Count;
+            }
+            for (int i = 0; i < boxed.Count; i++) yield return boxed[i];
+            for (int i = boxedUpTo; i < Engine.colliders.Count; i++) yield return Engine.colliders[i];
+        }
 
         internal static Bounds WorldBox(Collider c)
         {
@@ -150,7 +167,7 @@ namespace UnityEngine
         static List<Collider> LiveColliders()
         {
             var list = new List<Collider>();
-            foreach (Collider c in Engine.colliders)
+            foreach (Collider c in Candidates())
                 if (HasBox(c) && c.Live) list.Add(c);
             return list;
         }
@@ -307,7 +324,7 @@ namespace UnityEngine
         {
             hitInfo = new RaycastHit();
             float best = float.MaxValue;
-            foreach (Collider c in Engine.colliders)
+            foreach (Collider c in Candidates())
             {
                 if (!HasBox(c) || !c.Live) continue;
                 if (RayBox(ray, WorldBox(c), out float d) && d <= maxDistance && d < best)
@@ -324,7 +341,7 @@ namespace UnityEngine
         {
             var hits = new List<RaycastHit>();
             var ray = new Ray(origin, direction);
-            foreach (Collider c in Engine.colliders)
+            foreach (Collider c in Candidates())
             {
                 if (!HasBox(c) || !c.Live) continue;
                 Bounds b = WorldBox(c);

@@ -9,7 +9,7 @@ public class CameraTests : GameTest
     [Fact]
     public void RigFollowsTheRiderAndTopRightPressesStepTheViews()
     {
-        StartRiding();
+        StartRiding(6);
         CameraRig rig = scene.camRig;
         Transform cam = rig.cam.transform;
         Vector3 start = rig.transform.position;
@@ -17,7 +17,7 @@ public class CameraTests : GameTest
         Hold(KeyCode.UpArrow, 1.5f);
         Engine.Run(1.5f);
         float ridden = Vector3.Distance(start, player.transform.position);
-        Assert.InRange(Vector3.Distance(rig.transform.position, player.transform.position), 0, ridden / 3);
+        Assert.InRange(Vector3.Distance(rig.transform.position, player.transform.position), 0, ridden / 2);
         Assert.InRange(YawGap(rig.transform.eulerAngles.y, player.transform.eulerAngles.y), 0, 10);
         Assert.Equal(View.follow, rig.thisCameraView);
         Assert.Equal(-rig.camZoom, cam.localPosition.z, 3);

@@ -58,15 +58,23 @@ public class CheckpointTests : GameTest
     {
         StartRiding();
         Engine.Run(3f);
+        CityMaker city = scene.city;
+        int first = city.destinationIndex, stories = city.storySpawnLocations.Count;
         Touch(scene.destination);
-        Vector3 destination = scene.city.destinationPos;
+        Vector3 destination = city.destinationPos;
+        int second = city.destinationIndex;
         Engine.Run(4.5f);
         Touch(scene.destination);
         Assert.Equal(2, player.currentLevel);
-        Assert.Equal(destination, scene.city.destinationPos);
+        Assert.Equal(destination, city.destinationPos);
         Engine.Run(0.5f);
         Touch(scene.destination);
         Assert.Equal(4, player.currentLevel);
+        // The grid refresh after a checkpoint keeps the story's lots: the next one is new.
+        Engine.Run(0.5f);
+        Assert.DoesNotContain(city.destinationIndex, new[] { first, second });
+        Assert.Equal(second, city.startingSpawnIndex);
+        Assert.Equal(stories - 2, city.storySpawnLocations.Count);
 
         Touch(scene.questGiver);
         Assert.True(player.onQuest);

@@ -20,6 +20,7 @@ public class CrashTests : GameTest
         int seed = scene.city.randomSeed;
         GameObject avatar = player.currentAvatar;
         RagdollController ragdoll = player._ragdollController;
+        string km = player.kmText.text;
         Hold(KeyCode.Space, 0.02f);
         Assert.True(player.ragdollMode);
         Assert.True(ragdoll.ragdollActive);
@@ -43,6 +44,12 @@ public class CrashTests : GameTest
         Vector3 lot = scene.city.spawnedObjects[scene.city.startingSpawnIndex].transform.position, at = player.transform.position;
         Assert.InRange(Vector3.Distance(new Vector3(lot.x, 0, lot.z), new Vector3(at.x, 0, at.z)), 0, 0.5f);
         Assert.True(player.freezeControls && player.continueButton.activeSelf);
+        // The jump to the new start lot is not counted as ridden.
+        Engine.Run(1.3f);
+        Press(0.5f, 0.3f);
+        Engine.Run(0.5f);
+        Assert.False(player.freezeControls);
+        Assert.Equal(km, player.kmText.text);
         Assert.Empty(Engine.exceptions);
     }
 

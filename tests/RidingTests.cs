@@ -9,6 +9,7 @@ public class RidingTests : GameTest
     public void HoldingUpRidesTurnsAndBrakes()
     {
         StartRiding();
+        Assert.Equal("0.00KM", player.kmText.text);
         PutRiderOnMainRoad();
         Assert.True(player.frontWheelGrounded && player.rearWheelGrounded);
         float km = Km(player.kmText);
@@ -113,7 +114,10 @@ public class RidingTests : GameTest
     {
         StartRiding();
         Assert.Same(player.closeCallGrpahic, PassBy(Obstacle("Car", "MustCrash", -1)));
-        Engine.Run(1.5f);
+        // The ride's first close call grows to full size.
+        Engine.Run(0.6f);
+        Assert.Equal(Vector3.one, player.closeCallGrpahic.transform.localScale);
+        Engine.Run(0.9f);
         Assert.True(player.closeCallGrpahic.activeSelf);
         Engine.Run(0.5f);
         Assert.False(player.closeCallGrpahic.activeSelf);

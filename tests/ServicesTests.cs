@@ -85,9 +85,8 @@ public class ServicesTests : GameTest, System.IDisposable
         StartGame(configure: s => s.versionModal.serverAddress = older);
         Assert.False(scene.modal.activeSelf);
 
-        // The camera rig stays put here, so the modal moves only by its own tween.
         string newer = Reply("x~1.3");
-        StartGame(configure: s => { s.versionModal.serverAddress = newer; s.camRig.enabled = false; }, seconds: 0.1f);
+        StartGame(configure: s => s.versionModal.serverAddress = newer, seconds: 0.1f);
         Assert.True(scene.modal.activeSelf);
         float from = scene.modal.transform.position.z;
         Engine.Run(0.85f);
@@ -96,11 +95,21 @@ public class ServicesTests : GameTest, System.IDisposable
         Assert.InRange(scene.modal.transform.position.z, from - 0.19f, from - 0.01f);
         Engine.Run(0.6f);
         Assert.Equal(from - 0.2f, scene.modal.transform.position.z, 3);
+        // It ends in place, in front of the camera that shows it.
+        Transform overlay = scene.versionModal.transform.parent;
+        Assert.NotNull(overlay.GetComponent<Camera>());
+        Assert.Equal(new Vector3(0, 0, 1), overlay.InverseTransformPoint(scene.modal.transform.position));
 
         Engine.Click(scene.modalButtons[ModalButton.modalButtonValues.goIos].gameObject);
         Engine.Click(scene.modalButtons[ModalButton.modalButtonValues.goAndroid].gameObject);
         Assert.Equal(new[] { scene.versionModal.appStoreLink, scene.versionModal.playStoreLink }, Application.openedURLs);
-        Engine.Click(scene.modalButtons[ModalButton.modalButtonValues.close].gameObject);
+        // Without its collider a button takes no click.
+        GameObject close = scene.modalButtons[ModalButton.modalButtonValues.close].gameObject;
+        close.GetComponent<Collider>().enabled = false;
+        Engine.Click(close);
+        Assert.True(scene.modal.activeSelf);
+        close.GetComponent<Collider>().enabled = true;
+        Engine.Click(close);
         Assert.False(scene.modal.activeSelf);
     }
 
