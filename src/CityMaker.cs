@@ -1758,10 +1758,7 @@ public class CityMaker : MonoBehaviour
 				storySpawnLocations.Add (parkingList [i]);
 			}
 		}
-		}
 
-		if (player.GetComponent<PlayerController> ().currentLevel == 0 || player.GetComponent<PlayerController> ().currentLevel == 1)
-		{
 			if (_CityGrid [destinationIndex] == 2 || _CityGrid [destinationIndex] == 3 || _CityGrid [destinationIndex] == 4 || _CityGrid [destinationIndex] == 8)
 			{
 				destinationPos = spawnedObjects [destinationIndex].gameObject.transform.position;
