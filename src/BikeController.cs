@@ -73,6 +73,18 @@ public class BikeController : MonoBehaviour
         freezeContolTime = Time.time;
     }
 
+    bool spaceReleased;
+
+    // A release of Space comes on a rendered frame, which may have no physics step, so it is kept
+    // for the next FixedUpdate.
+    void Update()
+    {
+        if (Input.GetKeyUp(KeyCode.Space))
+        {
+            spaceReleased = true;
+        }
+    }
+
     public void FixedUpdate()
     {
         tiltUp = this.transform.localEulerAngles.x;
@@ -116,7 +128,7 @@ public class BikeController : MonoBehaviour
             // movement input.
             if (Time.time - freezeContolTime > 3f)
             {
-                if (Input.GetKeyUp(KeyCode.Space) ||
+                if (spaceReleased ||
                    Input.GetAxis("Vertical") != 0f || Input.GetAxis("Horizontal") != 0f)
                 {
                     ragdollMode = false;
@@ -126,6 +138,7 @@ public class BikeController : MonoBehaviour
                     this.transform.eulerAngles = new Vector3(0, this.transform.eulerAngles.y, 0);
                 }
             }
+            spaceReleased = false;
         }
         else
         {

@@ -72,14 +72,14 @@ public class CameraRig : MonoBehaviour
             screenAspect = (float)Screen.height / (float)Screen.width;
             screenAspectB = (float)Screen.width/ (float)Screen.height;
 
-            // Height over width above 2.15, or width over height below .465, counts as a tall
-            // narrow screen. For example 1125x2436 gives 2.165, which passes. This check comes
-            // first, so a screen that matches both ratio tests is treated only as the tall shape.
-            if(((float)Screen.height / (float)Screen.width)> 2.15f || ((float)Screen.width/ (float)Screen.height) < .465f)
+            // Height over width, or width over height, above 2.15 counts as a tall narrow screen
+            // in either orientation. For example 1125x2436 gives 2.165, which passes. A screen no
+            // longer than 4:3 either way, such as a tablet's, counts as the tablet shape.
+            if(((float)Screen.height / (float)Screen.width)> 2.15f || ((float)Screen.width/ (float)Screen.height) > 2.15f)
             {
                 iphoneXratio = true;
             }
-            else if (screenAspectB > 1.332f || screenAspect <= .75f)
+            else if (screenAspectB < 1.334f && screenAspect < 1.334f)
             {
                 ipadRatio = true;
             }

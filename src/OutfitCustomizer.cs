@@ -116,15 +116,14 @@ public class OutfitCustomizer : MonoBehaviour {
 
 		currentFacialhair = (FacialHairStyles) Random.Range(0,facialHairObjects.Length);
 
-		// The exclusive upper bound combined with Length-1 means the last colour in each set is
-		// never chosen; each set needs at least two entries.
-		skinColor = _colourSet.skinColours[Random.Range(0,_colourSet.skinColours.Length-1)];
-		  hairColor = _colourSet.hairColours[Random.Range(0,_colourSet.hairColours.Length-1)];
-		 shirtColor = _colourSet.shirtColours[Random.Range(0,_colourSet.shirtColours.Length-1)];
-		 pantsColor = _colourSet.pantsColours[Random.Range(0,_colourSet.pantsColours.Length-1)];
+		// The exclusive upper bound of Range covers every colour in each set.
+		skinColor = _colourSet.skinColours[Random.Range(0,_colourSet.skinColours.Length)];
+		  hairColor = _colourSet.hairColours[Random.Range(0,_colourSet.hairColours.Length)];
+		 shirtColor = _colourSet.shirtColours[Random.Range(0,_colourSet.shirtColours.Length)];
+		 pantsColor = _colourSet.pantsColours[Random.Range(0,_colourSet.pantsColours.Length)];
 
-		 shoesColor = _colourSet.shoesColours[Random.Range(0,_colourSet.shoesColours.Length-1)];
-		bikeColor = _colourSet.bikeColours[Random.Range(0,_colourSet.bikeColours.Length-1)];
+		 shoesColor = _colourSet.shoesColours[Random.Range(0,_colourSet.shoesColours.Length)];
+		bikeColor = _colourSet.bikeColours[Random.Range(0,_colourSet.bikeColours.Length)];
 
 		UpdateAppearance();
 	}

@@ -254,10 +254,9 @@ public class PlayerController : MonoBehaviour
                 else
                 {
                     print("SET NEW DESTINATION FOR LEVEL " + currentLevel);
-                    // Random.Range on ints excludes the upper bound, so the last story spawn
-                    // location is never picked here. The list must hold at least two entries. With
-                    // one entry, Range(0,0) returns 0 and that entry is used.
-                    int getIndex = UnityEngine.Random.Range(0, _cityMaker.storySpawnLocations.Count - 1);
+                    // Random.Range on ints excludes the upper bound, so any story spawn location
+                    // can be picked here. The list must hold at least one entry.
+                    int getIndex = UnityEngine.Random.Range(0, _cityMaker.storySpawnLocations.Count);
                     int newDestinationIndex = _cityMaker.storySpawnLocations[getIndex];
 
                     // The old destination becomes the next spawn point. ReSpawn reads spawnPoint
@@ -900,17 +899,20 @@ public class PlayerController : MonoBehaviour
             _menufront.gameObject.SetActive(true);
         }
 
-        // Unlike the front wheel, only the in-game back objects are switched here, so the menu's
-        // back wheel style is left as it was.
+        // As with the front wheel, the in-game and the menu's back objects are both switched.
         if (whichBack >= backWheels.Length)
         {//SET AS BLACK WHEEL
             _backBlack.gameObject.SetActive(true);
             _back.gameObject.SetActive(false);
+            _menubackBlack.gameObject.SetActive(true);
+            _menuback.gameObject.SetActive(false);
         }
         else
         {
             _backBlack.gameObject.SetActive(false);
             _back.gameObject.SetActive(true);
+            _menubackBlack.gameObject.SetActive(false);
+            _menuback.gameObject.SetActive(true);
         }
         // Each last* field is synced after applying the mesh, so FixedUpdate's change checks do
         // not apply it again.
@@ -1126,10 +1128,10 @@ public class PlayerController : MonoBehaviour
         _ragdollController.resetPosNow = true;
         animBikeFrame.transform.localPosition = Vector3.zero;
         animBikeFrame.transform.localEulerAngles = Vector3.zero;
-        menuLineA.SetActive(true);
-        menuLineB.SetActive(true);
+        menuLineA.SetActive(!finishedStory);
+        menuLineB.SetActive(!finishedStory);
         settingsMenu.SetActive(false);
-        camRig.pointerArrow.SetActive(true);
+        camRig.pointerArrow.SetActive(!finishedStory);
        
         fadeIn.SetActive(false);
         if (camRig.thisCameraView == CameraRig.cameraViews.firstPerson)

@@ -44,10 +44,10 @@ public class RagdollController : MonoBehaviour {
 				{
 					headLooker.transform.LookAt(normalRigidbody.gameObject.GetComponent<npcController>().player.transform.position + new Vector3 (0, 1.5f, 0));
 				}
-	            // Folds the yaw into 0..180 from straight ahead: 350 becomes -10 and then 10, so
-	            // the head turns fully when facing the player and not at all when the player is
-	            // directly behind.
-	            yRot = headLooker.transform.eulerAngles.y;
+	            // Folds the yaw, relative to the body, into 0..180 from straight ahead: 350 becomes
+	            // -10 and then 10, so the head turns fully when facing the player and not at all
+	            // when the player is directly behind.
+	            yRot = headLooker.transform.localEulerAngles.y;
 				if (yRot >= 180)
 				{
 					yRot -= 360f;
@@ -57,9 +57,9 @@ public class RagdollController : MonoBehaviour {
 					yRot *= -1;
 				}
 					// Example: a yaw of 90 gives a weight of 0.5, halfway between the animated
-					// pose and the look direction.
+					// pose and the look direction, both taken in world space.
 					lerpVal = 1 - (yRot / 180);
-					headPos.transform.localEulerAngles = Vector3.Lerp(lastHeadRot, headLooker.transform.localEulerAngles, lerpVal);
+					headPos.transform.rotation = Quaternion.Slerp(Quaternion.Euler(lastHeadRot), headLooker.transform.rotation, lerpVal);
 				}
 	}
 	

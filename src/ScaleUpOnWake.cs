@@ -17,7 +17,7 @@ public class ScaleUpOnWake : MonoBehaviour {
 
 		// already scaling
 		if (GetComponent<iTween>()) {
-			Destroy(GetComponent<iTween>());
+			DestroyImmediate(GetComponent<iTween>());
 		}
 		
 		wokeUpEarly = true;

@@ -62,11 +62,12 @@ public class SettingsMenu : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// clickNext true advances the setting first. False only applies and shows the stored value.
+	/// clickNext true advances the setting first, unless this button ran under 0.3 s ago. False
+	/// only applies and shows the stored value.
 	/// </summary>
 	void UpdateValues (bool clickNext) {
 		
-		if (Time.time - lastPress > 0.3f) {
+		if (!clickNext || Time.time - lastPress > 0.3f) {
 			lastPress = Time.time;
 
 			switch (thisButton) {

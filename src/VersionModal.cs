@@ -85,13 +85,14 @@ public class VersionModal : MonoBehaviour {
         using (WWW www = new WWW(serverAddress))
         {
             yield return www;
-            // The reply must carry the version after the first '~', e.g. "x~1.3" gives "1.3".
-            // Without a '~', indexing _split[1] throws.
+            // The reply carries the version after the first '~', e.g. "x~1.3" gives "1.3". A
+            // failed request, or a reply without a '~', shows no update.
             string[] _split = www.text.Split('~');
+            if (!string.IsNullOrEmpty(www.error) || _split.Length < 2) yield break;
             serverResult = _split[1];
-            // Both versions must parse as single floats, so "1.10" reads as 1.1 and counts as
-            // lower than "1.9".
-            if (float.Parse(serverResult) > float.Parse(currentAppVersion)) {
+            // Versions compare part by part, whatever the locale, so "1.10" is above "1.9" and
+            // "1.0.1" above "1.0".
+            if (new System.Version(serverResult) > new System.Version(currentAppVersion)) {
                 updateAvailable = true;
             }
         }

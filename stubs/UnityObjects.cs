@@ -34,6 +34,10 @@ namespace UnityEngine
         {
             if (obj) Engine.QueueDestroy(obj, Time.time + t);
         }
+        public static void DestroyImmediate(Object obj)
+        {
+            if (obj) Engine.DestroyImmediate(obj);
+        }
 
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
         public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }

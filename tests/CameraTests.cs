@@ -62,6 +62,18 @@ public class CameraTests : GameTest
     }
 
     [Fact]
+    public void TheScreensShapePicksTheLayoutsScale()
+    {
+        // 16:9 keeps the plain scale; a 4:3 tablet in portrait and a tall phone in landscape get their own.
+        foreach (var (w, h, scale) in new[] { (1280, 720, 1f), (1536, 2048, 1.3283f), (2436, 1125, 1.220237f) })
+        {
+            Screen.SetResolution(w, h, false);
+            StartGame(seconds: 0.1f);
+            Assert.Equal(scale, scene.camRig.sliderScaleNull.transform.localScale.x, 4);
+        }
+    }
+
+    [Fact]
     public void LayoutFollowsTheScreenAndAnIdleViewTurns()
     {
         StartRiding();

@@ -110,6 +110,7 @@ public class CheckpointTests : GameTest
         Assert.True(player.finishedStory);
         Assert.True(player.suggestWebStore.activeSelf);
         Assert.False(scene.destination.activeSelf);
+        Assert.False(player.menuLineA.activeSelf || player.menuLineB.activeSelf || player.camRig.pointerArrow.activeSelf);
         float clock = scene.timeOfDay.dayTime;
         Engine.Run(1f);
         Assert.True(scene.timeOfDay.dayTime > clock);

@@ -84,6 +84,11 @@ public class EffectsTests : GameTest
         Assert.Equal(Vector3.zero, player.closeCallGrpahic.transform.localScale);
         Engine.Run(scale.tweenTime / 2);
         Assert.InRange(player.closeCallGrpahic.transform.localScale.x, 0.2f, 0.8f);
+        // Woken again while it grows, it starts over from nothing.
+        player.closeCallGrpahic.SetActive(false);
+        player.closeCallGrpahic.SetActive(true);
+        Assert.Equal(Vector3.zero, player.closeCallGrpahic.transform.localScale);
+        Engine.Run(scale.delayTime + scale.tweenTime / 2);
         Engine.Run(scale.tweenTime / 2 + 0.05f);
         Assert.Equal(Vector3.one, player.closeCallGrpahic.transform.localScale);
     }

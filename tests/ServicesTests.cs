@@ -85,6 +85,10 @@ public class ServicesTests : GameTest, System.IDisposable
         StartGame(configure: s => s.versionModal.serverAddress = older);
         Assert.False(scene.modal.activeSelf);
 
+        string patch = Reply("x~1.0.1");
+        StartGame(configure: s => s.versionModal.serverAddress = patch);
+        Assert.True(scene.modal.activeSelf);
+
         string newer = Reply("x~1.3");
         StartGame(configure: s => s.versionModal.serverAddress = newer, seconds: 0.1f);
         Assert.True(scene.modal.activeSelf);

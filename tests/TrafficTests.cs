@@ -155,6 +155,19 @@ public class TrafficTests : GameTest
         Engine.Step();
         Vector3 toRider = player.transform.position - walker.looker.transform.position;
         Assert.InRange(Vector3.Angle(walker.looker.transform.forward, toRider), 0, 1f);
+
+        // The head turns to a rider beside the turned body, but not to one behind it.
+        walker.GetComponent<AutoVehicle>().enabled = false;
+        Transform head = walker._ragdoll.headPos.transform;
+        walker.transform.eulerAngles = new Vector3(0, 180, 0);
+        player.transform.position = walker.transform.position - walker.transform.forward * 3;
+        Quaternion still = head.rotation;
+        Engine.Step();
+        Assert.InRange(Quaternion.Angle(still, head.rotation), 0, 1f);
+        player.transform.position = walker.transform.position + walker.transform.right * 3;
+        Engine.Run(0.5f);
+        Vector3 toHead = player.transform.position + new Vector3(0, 1.5f, 0) - head.position;
+        Assert.InRange(Vector3.Angle(head.forward, toHead), 0, 1f);
         walker.CrashedInto();
         Engine.Step();
         Assert.True(walker._ragdoll.ragdollActive);
