@@ -555,7 +555,7 @@ public class CityMaker : MonoBehaviour
 			clear = false;
 		} else
 		{
-			if (randomValue > 5f)
+			if (randomValue > 0.5f)
 			{
 				// wide;
 				int checkPos = rootCell + 1;
@@ -629,6 +629,11 @@ public class CityMaker : MonoBehaviour
 			finalMapCols [i] = cellColors [colourValue];
 		}
 
+		// The last build's texture is released before a new one is made.
+		if (mapTex)
+		{
+			Destroy (mapTex);
+		}
 		mapTex = new Texture2D (cityWidth, cityHeight, TextureFormat.ARGB32, false);
 		mapTex.SetPixels (finalMapCols);
 		mapTex.filterMode = FilterMode.Point;
@@ -969,7 +974,7 @@ public class CityMaker : MonoBehaviour
 
 		// ------- FORCE EXIT ROADS
         
-		if ((checkX == _outsideCells.xRoadA || checkX == _outsideCells.xRoadB) && (checkY == 0 || checkY == cityWidth - 1) || (checkY == _outsideCells.yRoadA || (checkY == _outsideCells.yRoadB && (checkX == 0 || checkX == cityWidth - 1))))
+		if ((checkX == _outsideCells.xRoadA || checkX == _outsideCells.xRoadB) && (checkY == 0 || checkY == cityHeight - 1) || (checkY == _outsideCells.yRoadA || (checkY == _outsideCells.yRoadB && (checkX == 0 || checkX == cityWidth - 1))))
 		{
 			if (roadTypeNo == 1)
 			{

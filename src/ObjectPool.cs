@@ -71,7 +71,7 @@ public void CountActiveClones(){
 
 		int active = 0;
 		for(int i=0; i<poolSize; i++){
-			if(poolObjects[i].activeSelf){
+			if(poolObjects[i]!=null && poolObjects[i].activeSelf){
 				
 					active++;
 			
@@ -90,7 +90,7 @@ public GameObject Spawn()
 			for (int i = 0; i < limit; i++) {
 			
 
-				if (!poolObjects[i].activeSelf) {
+				if (poolObjects[i]!=null && !poolObjects[i].activeSelf) {
 
 					if(cloneFound == false){
 						indexOfChosenClone = i;

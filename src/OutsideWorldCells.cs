@@ -106,15 +106,15 @@ public class OutsideWorldCells : MonoBehaviour
     void Start()
     {
         desiredCells = new List<Vector2>();
+        radialRoadDistance = Random.Range(10, 20);
         radialOffset = radialRoadDistance + _cityMaker.cityWidth;
         // Starts opposite to inVrFringes, so the first FixedUpdate runs ChangedFringes. That sets
         // the backgrounds and disc mesh and builds the first grid.
         lastInFringes = !inVrFringes;
-        radialRoadDistance = Random.Range(10, 20);
-        // While the player's cell is in [drawRadius, cityWidth - drawRadius] on both axes, the
+        // While the player's cell is in [drawRadius, cityWidth - 1 - drawRadius] on both axes, the
         // whole draw square lies inside the city, so no outer cells are needed. With cityWidth 30
-        // and drawRadius 5, that is cells 5..25.
-        max = _cityMaker.cityWidth - drawRadius;
+        // and drawRadius 5, that is cells 5..24.
+        max = _cityMaker.cityWidth - 1 - drawRadius;
         min = drawRadius;
 
         prefab.SetActive(false);

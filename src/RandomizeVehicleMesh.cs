@@ -15,8 +15,8 @@ public class RandomizeVehicleMesh : MonoBehaviour {
 	}
 
 	public void RandomizeMesh(){
-		// The exclusive upper bound of Range means the last mesh is never chosen.
-		currentMesh = UnityEngine.Random.Range (0, vehicleMeshes.Length - 1);
+		// The exclusive upper bound of Range lets any mesh be chosen.
+		currentMesh = UnityEngine.Random.Range (0, vehicleMeshes.Length);
 		// Indices above 6 count as vans and move the door parent to the van position.
 		if (currentMesh > 6) //vans
 		{

@@ -141,13 +141,17 @@ public class RoadPopulator : MonoBehaviour
         }
         else
         {
+            // Destroy is deferred, so the references are cleared by hand to get fresh containers
+            // below.
             if (_DrawnRoads)
             {
                 Destroy(_DrawnRoads);
+                _DrawnRoads = null;
             }
             if (_SpawnedCars)
             {
                 Destroy(_SpawnedCars);
+                _SpawnedCars = null;
             }
         }
         // When pools are on the containers survive the reset; they are only recreated after being

@@ -35,6 +35,8 @@ public class WorldTile : MonoBehaviour
         int belowValue = -1;
         int leftValue = -1;
         int rightValue = -1;
+        //a neighbour past the grid's edge counts as empty, not as the last tile's
+        cellAbove = cellBelow = cellLeft = cellRight = 0;
 
         //calculate assets above and below
         int state = myIndex + _cityMaker.cityWidth;
@@ -45,21 +47,21 @@ public class WorldTile : MonoBehaviour
         }
 
         state = myIndex - _cityMaker.cityWidth;
-        if (state > 0 && state < _cityMaker.citySize)
+        if (state >= 0 && state < _cityMaker.citySize)
         {
             belowValue = state;
             cellBelow = _cityMaker._CityGrid[state];
         }
 
-        //calculate assets to the left and right
+        //calculate assets to the left and right, within this row
         state = myIndex + 1;
-        if (state > 0 && state < _cityMaker.citySize)
+        if (state % _cityMaker.cityWidth != 0 && state < _cityMaker.citySize)
         {
             rightValue = state;
             cellRight = _cityMaker._CityGrid[state];
         }
         state = myIndex - 1;
-        if (state > 0 && state < _cityMaker.citySize)
+        if (myIndex % _cityMaker.cityWidth != 0 && state < _cityMaker.citySize)
         {
             leftValue = state;
             cellLeft = _cityMaker._CityGrid[state];
@@ -158,9 +160,9 @@ public class WorldTile : MonoBehaviour
             int xCoord = myIndex % _cityMaker.cityWidth;
             int yCoord = myIndex / _cityMaker.cityWidth;
             float val = Mathf.PerlinNoise(xCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999, yCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999);
-            // The cast truncates val*1.213 + 12321, which is 12321 or 12322 for noise in 0..1, so
-            // cal is only ever 0 or 1; mesh 51 is not reached from here.
-            int cal = ((int)(val * 1.213f + 12321) % 3);
+            // The cast truncates val*1.213*12321, which spreads noise in 0..1 over 0 to 14945,
+            // so cal takes 0, 1 and 2 about equally.
+            int cal = ((int)(val * 1.213f * 12321) % 3);
 
             if (cal == 1)
             {
@@ -378,6 +380,9 @@ public class WorldTile : MonoBehaviour
 
     public Vector2 GetRoadValue(int cellIndex)
     {
+        //the neighbour's own surroundings, empty past the grid's edge
+        int cellAbove = 0, cellBelow = 0, cellLeft = 0, cellRight = 0;
+
         //calculate assets above and below
         int state = cellIndex + _cityMaker.cityWidth;
         if (state > 0 && state < _cityMaker.citySize)
@@ -386,27 +391,26 @@ public class WorldTile : MonoBehaviour
         }
 
         state = cellIndex - _cityMaker.cityWidth;
-        if (state > 0 && state < _cityMaker.citySize)
+        if (state >= 0 && state < _cityMaker.citySize)
         {
             cellBelow = _cityMaker._CityGrid[state];
         }
 
-        //calculate assets to the left and right
+        //calculate assets to the left and right, within this row
         state = cellIndex + 1;
-        if (state > 0 && state < _cityMaker.citySize)
+        if (state % _cityMaker.cityWidth != 0 && state < _cityMaker.citySize)
         {
             cellRight = _cityMaker._CityGrid[state];
         }
         state = cellIndex - 1;
-        if (state > 0 && state < _cityMaker.citySize)
+        if (cellIndex % _cityMaker.cityWidth != 0 && state < _cityMaker.citySize)
         {
             cellLeft = _cityMaker._CityGrid[state];
         }
 
-        // GetRoadValue overwrites this tile's currentMesh and cellAbove/Below/Left/Right as it
-        // works; CheckSurroundings only calls it after the road mask is built and before
-        // currentMesh is set again, so moving that call earlier would corrupt the tile's own
-        // state.
+        // GetRoadValue overwrites this tile's currentMesh as it works; CheckSurroundings only
+        // calls it after the road mask is built and before currentMesh is set again, so moving
+        // that call earlier would corrupt the tile's own state.
         currentMesh = _cityMaker._CityGrid[cellIndex] % 10;
         //project values into something to return/restore
         int val = 0;
@@ -485,6 +489,13 @@ public class WorldTile : MonoBehaviour
                 minFcAngle = tempSave2 * 1;
                 maxFcAngle = tempSave * 1;
             }
+            //turn into relative 180/-180 angles, as the cell angle is below
+            minFcAngle %= 360;
+            maxFcAngle %= 360;
+            if (maxFcAngle > 180) { maxFcAngle -= 360; }
+            if (maxFcAngle < -180) { maxFcAngle += 360; }
+            if (minFcAngle > 180) { minFcAngle -= 360; }
+            if (minFcAngle < -180) { minFcAngle += 360; }
 
             //fetch angle of cell and player
             float angleCell = Mathf.Atan2(_cityMaker.roadMaker.coords.y - myYvalue, _cityMaker.roadMaker.coords.x - myXvalue) * Mathf.Rad2Deg + 90;
@@ -500,7 +511,8 @@ public class WorldTile : MonoBehaviour
                 angleCell -= 360;
             }
 
-            bool angleCheck = angleCell < maxFcAngle && angleCell > minFcAngle;
+            // A cone that crosses 180/-180 has min above max and holds the angles outside them.
+            bool angleCheck = minFcAngle < maxFcAngle ? angleCell < maxFcAngle && angleCell > minFcAngle : angleCell < maxFcAngle || angleCell > minFcAngle;
 
             // These prints run for every tile on each call while both culling modes are on.
             print("RESULTS for cell : " + myIndex + ", " + angleCheck +
@@ -548,9 +560,8 @@ public class WorldTile : MonoBehaviour
                 angleCell -= 360;
             }
 
-            // The cone is assumed not to cross ±180: if wrapping puts min above max, no cell
-            // passes and every tile in this mode is hidden.
-            bool angleCheck = angleCell < maxFcAngle && angleCell > minFcAngle;
+            // A cone that crosses 180/-180 has min above max and holds the angles outside them.
+            bool angleCheck = minFcAngle < maxFcAngle ? angleCell < maxFcAngle && angleCell > minFcAngle : angleCell < maxFcAngle || angleCell > minFcAngle;
 
             if (angleCheck) { _meshRenderer.enabled = true; }
             else { _meshRenderer.enabled = false; }

@@ -101,7 +101,7 @@ public class LooksTests : GameTest
             v.gameObject.SetActive(false);
             v.gameObject.SetActive(true);
             picked.Add(v.currentMesh);
-            Assert.InRange(v.currentMesh, 0, v.vehicleMeshes.Length - 2);
+            Assert.InRange(v.currentMesh, 0, v.vehicleMeshes.Length - 1);
             Assert.Same(v.vehicleMeshes[v.currentMesh], v.vehicleMesh.mesh);
             Assert.Same(v.vehicleDoors[v.currentMesh], v.doorMesh.mesh);
             Assert.Equal(v.currentMesh > 6 ? -0.1069f : -0.0724f, v.doorMesh.transform.parent.localPosition.z, 4);

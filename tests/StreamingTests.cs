@@ -116,6 +116,37 @@ public class StreamingTests : GameTest
     }
 
     [Fact]
+    public void CullingShowsTheTileAheadAndHidesTheOneBehindWhereverTheRiderFaces()
+    {
+        StartGame();
+        WorldTile tile = scene.city.spawnedObjects.First(t => t != null);
+        // Facing -x with the distance check too; then facing -z, where the view cone crosses 180/-180.
+        foreach (var (yaw, dx, dy, withDistance) in new[] { (270f, -3, 0, true), (180f, 0, -3, false) })
+        {
+            tile.useFrustrumCulling = true;
+            tile.useDistanceCulling = withDistance;
+            player.transform.eulerAngles = new Vector3(0, yaw, 0);
+            foreach (int side in new[] { 1, -1 })
+            {
+                tile.myXvalue = (int)roads.coords.x + dx * side;
+                tile.myYvalue = (int)roads.coords.y + dy * side;
+                tile.UpdateCulling();
+                Assert.Equal(side == 1, tile._meshRenderer.enabled);
+            }
+        }
+    }
+
+    [Fact]
+    public void WithPoolsOffARefreshGivesTheTrafficAFreshContainer()
+    {
+        StartRiding(3, s => s.roads.useObjectPools = false);
+        roads.RefreshRoadSystem();
+        Engine.Run(1f);
+        Assert.NotEmpty(Traffic());
+        Assert.All(Traffic(), v => Assert.True(v && v.transform.parent.gameObject));
+    }
+
+    [Fact]
     public void TrafficOutOfRangeOrTooFarGoesBackToItsPool()
     {
         StartRiding(3, s => s.roads.carDespawnDistance = 1000f);
