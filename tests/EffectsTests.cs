@@ -88,8 +88,7 @@ public class EffectsTests : GameTest
         player.closeCallGrpahic.SetActive(false);
         player.closeCallGrpahic.SetActive(true);
         Assert.Equal(Vector3.zero, player.closeCallGrpahic.transform.localScale);
-        Engine.Run(scale.delayTime + scale.tweenTime / 2);
-        Engine.Run(scale.tweenTime / 2 + 0.05f);
+        Engine.Run(scale.delayTime + scale.tweenTime + 0.05f);
         Assert.Equal(Vector3.one, player.closeCallGrpahic.transform.localScale);
     }
 
