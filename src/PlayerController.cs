@@ -167,7 +167,7 @@ public class PlayerController : MonoBehaviour
     public GameObject emptyBike;
     public GameObject avatarBike;
     float deltaTime;
-    float avgFps;
+    float fpsSum;
     int avgTicks;
     bool firstPlay = true;
 
@@ -256,8 +256,8 @@ public class PlayerController : MonoBehaviour
                     print("SET NEW DESTINATION FOR LEVEL " + currentLevel);
                     // Random.Range on ints excludes the upper bound, so any story spawn location
                     // can be picked here. The list must hold at least one entry.
-                    int getIndex = UnityEngine.Random.Range(0, _cityMaker.storySpawnLocations.Count);
-                    int newDestinationIndex = _cityMaker.storySpawnLocations[getIndex];
+                    int listIndex = UnityEngine.Random.Range(0, _cityMaker.storySpawnLocations.Count);
+                    int newDestinationIndex = _cityMaker.storySpawnLocations[listIndex];
 
                     // The old destination becomes the next spawn point. ReSpawn reads spawnPoint
                     // and startingSpawnIndex, so these two must be set before destinationIndex is
@@ -270,8 +270,8 @@ public class PlayerController : MonoBehaviour
                     _cityMaker.destinationCollider.transform.position = _cityMaker.spawnedObjects[newDestinationIndex].gameObject.transform.position + new Vector3(1f, 0, 1f);
                     _cityMaker.destinationOutfit.Randomize();
                     // The chosen location is removed so it cannot come up again in this run. This
-                    // must happen after getIndex has been used to read it.
-                    _cityMaker.storySpawnLocations.RemoveAt(getIndex);
+                    // must happen after listIndex has been used to read it.
+                    _cityMaker.storySpawnLocations.RemoveAt(listIndex);
                 }
 
                 ShowTextMenu(currentLevel);
@@ -616,46 +616,46 @@ public class PlayerController : MonoBehaviour
     {//Draws a ray towards wheel position, if there's an object within max distance height, wheel can indeed touch something
         //front wheel
         var fwd = frontWheelCastPoint.transform.forward.normalized;
-        RaycastHit hit;
-        Ray ray = new Ray(frontWheelCastPoint.transform.position, fwd);
+        RaycastHit frontHit;
+        Ray frontRay = new Ray(frontWheelCastPoint.transform.position, fwd);
         // Each grounding ray is cast along the cast point's forward axis, so that axis must point
         // at the ground. The front ray reaches 0.2 and the back ray 0.3.
-        if (Physics.Raycast(ray, out hit, .2f))
+        if (Physics.Raycast(frontRay, out frontHit, .2f))
         {
-            Debug.DrawRay(frontWheelCastPoint.transform.position, frontWheelCastPoint.transform.forward * hit.distance, Color.green);
+            Debug.DrawRay(frontWheelCastPoint.transform.position, frontWheelCastPoint.transform.forward * frontHit.distance, Color.green);
         }
         else
         {
             Debug.DrawRay(frontWheelCastPoint.transform.position, fwd * 0.2f, Color.red);
         }
-        // hit.collider is null on a miss, so the wheel counts as grounded only when the ray hit
+        // frontHit.collider is null on a miss, so the wheel counts as grounded only when the ray hit
         // something.
-        frontWheelGrounded = hit.collider ? true : false;
+        frontWheelGrounded = frontHit.collider ? true : false;
 
         //back wheel
         fwd = backWheelCastPoint.transform.forward;
-        RaycastHit hit2;
-        Ray ray2 = new Ray(backWheelCastPoint.transform.position, fwd);
-        if (Physics.Raycast(ray2, out hit2, 0.3f))
+        RaycastHit backHit;
+        Ray backRay = new Ray(backWheelCastPoint.transform.position, fwd);
+        if (Physics.Raycast(backRay, out backHit, 0.3f))
         {
-            Debug.DrawRay(backWheelCastPoint.transform.position, backWheelCastPoint.transform.forward * hit2.distance, Color.green);
+            Debug.DrawRay(backWheelCastPoint.transform.position, backWheelCastPoint.transform.forward * backHit.distance, Color.green);
         }
         else
         {
             Debug.DrawRay(backWheelCastPoint.transform.position, fwd * 0.3f, Color.red);
         }
-        rearWheelGrounded = hit2.collider ? true : false;
+        rearWheelGrounded = backHit.collider ? true : false;
 
         //RAYCAST SIDE TO SIDE CLOSE CALLS
         fwd = closeCallRaycastLeft.transform.forward;
-        RaycastHit hit3;
+        RaycastHit leftHit;
 
-        Ray ray3 = new Ray(closeCallRaycastLeft.transform.position, fwd);
+        Ray leftRay = new Ray(closeCallRaycastLeft.transform.position, fwd);
         // The side rays reach 0.4 and count a near miss only when they touch a MustCrash collider,
         // or a collider named "Door".
-        if (Physics.Raycast(ray3, out hit3, 0.4f))
+        if (Physics.Raycast(leftRay, out leftHit, 0.4f))
         {
-            Debug.DrawRay(closeCallRaycastLeft.transform.position, closeCallRaycastLeft.transform.forward * hit3.distance, Color.green);
+            Debug.DrawRay(closeCallRaycastLeft.transform.position, closeCallRaycastLeft.transform.forward * leftHit.distance, Color.green);
         }
         else
         {
@@ -664,11 +664,11 @@ public class PlayerController : MonoBehaviour
 
         //RIGHT SIDE
         fwd = closeCallRaycastRight.transform.forward;
-        RaycastHit hit4;
-        Ray ray4 = new Ray(closeCallRaycastRight.transform.position, fwd);
-        if (Physics.Raycast(ray4, out hit4, 0.4f))
+        RaycastHit rightHit;
+        Ray rightRay = new Ray(closeCallRaycastRight.transform.position, fwd);
+        if (Physics.Raycast(rightRay, out rightHit, 0.4f))
         {
-            Debug.DrawRay(closeCallRaycastRight.transform.position, closeCallRaycastRight.transform.forward * hit4.distance, Color.green);
+            Debug.DrawRay(closeCallRaycastRight.transform.position, closeCallRaycastRight.transform.forward * rightHit.distance, Color.green);
         }
         else
         {
@@ -676,17 +676,17 @@ public class PlayerController : MonoBehaviour
         }
 
         //CHECK COLLIDERS
-        if (hit3.collider)
+        if (leftHit.collider)
         {
-            leftCloseCall = hit3.collider.CompareTag("MustCrash");
+            leftCloseCall = leftHit.collider.CompareTag("MustCrash");
         }
         else
         {
             leftCloseCall = false;
         }
-        if (hit4.collider)
+        if (rightHit.collider)
         {
-            rightCloseCall = hit4.collider.CompareTag("MustCrash");
+            rightCloseCall = rightHit.collider.CompareTag("MustCrash");
         }
         else
         {
@@ -709,12 +709,12 @@ public class PlayerController : MonoBehaviour
             whichCloseCall = 1;
         }
         //almost door?
-        if (hit4.collider && hit4.collider.name == "Door")
+        if (rightHit.collider && rightHit.collider.name == "Door")
         {
             performingCloseCall = true;
             whichCloseCall = 3;
         }
-        if (hit3.collider && hit3.collider.name == "Door")
+        if (leftHit.collider && leftHit.collider.name == "Door")
         {
             performingCloseCall = true;
             whichCloseCall = 3;
@@ -797,7 +797,7 @@ public class PlayerController : MonoBehaviour
         // Wheel indexes run over twice the mesh count. The upper half reuses the same meshes but
         // shows the black wheel objects. Example: with 3 meshes, index 4 means a black wheel using
         // mesh 1.
-        whichFront = (whichFront + 1) % ((frontWheels.Length * 2) - 0);
+        whichFront = (whichFront + 1) % (frontWheels.Length * 2);
 
         if (whichFront >= frontWheels.Length)
         {//SET AS BLACK WHEEL
@@ -813,16 +813,16 @@ public class PlayerController : MonoBehaviour
             _menufrontBlack.SetActive(false);
             _menufront.SetActive(true);
         }
-        int whichTexture = whichFront % frontWheels.Length;
-        _front.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-        _frontBlack.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-        _menufront.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-        _menufrontBlack.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
+        int frontMeshIndex = whichFront % frontWheels.Length;
+        _front.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+        _frontBlack.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+        _menufront.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+        _menufrontBlack.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
         lastFront = whichFront;
     }
     public void NextBackWheel()
     {
-        whichBack = (whichBack + 1) % ((backWheels.Length * 2) - 0);
+        whichBack = (whichBack + 1) % (backWheels.Length * 2);
         if (whichBack >= backWheels.Length)
         {//SET AS BLACK WHEEL
             _backBlack.gameObject.SetActive(true);
@@ -837,11 +837,11 @@ public class PlayerController : MonoBehaviour
             _menubackBlack.gameObject.SetActive(false);
             _menuback.gameObject.SetActive(true);
         }
-        int whichTexture = whichBack % backWheels.Length;
-        _back.GetComponent<MeshFilter>().mesh = backWheels[whichTexture];
-        _backBlack.GetComponent<MeshFilter>().mesh = backWheels[whichTexture];
-        _menuback.GetComponent<MeshFilter>().mesh = backWheels[whichTexture];
-        _menubackBlack.GetComponent<MeshFilter>().mesh = backWheels[whichTexture];
+        int backMeshIndex = whichBack % backWheels.Length;
+        _back.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+        _backBlack.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+        _menuback.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+        _menubackBlack.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
         lastBack = whichBack;
     }
 
@@ -925,18 +925,18 @@ public class PlayerController : MonoBehaviour
         _frame.mesh = frameMeshes[whichFrame];
         _menuframe.mesh = frameMeshes[whichFrame];
         lastFrame = whichFrame;
-        int whichTexture = whichFront % frontWheels.Length;
-        _front.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-        _frontBlack.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-        _menufront.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-        _menufrontBlack.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
+        int frontMeshIndex = whichFront % frontWheels.Length;
+        _front.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+        _frontBlack.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+        _menufront.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+        _menufrontBlack.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
 
         lastFront = whichFront;
-        int z = whichBack % backWheels.Length;
-        _back.GetComponent<MeshFilter>().mesh = backWheels[z];
-        _backBlack.GetComponent<MeshFilter>().mesh = backWheels[z];
-        _menuback.GetComponent<MeshFilter>().mesh = backWheels[z];
-        _menubackBlack.GetComponent<MeshFilter>().mesh = backWheels[z];
+        int backMeshIndex = whichBack % backWheels.Length;
+        _back.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+        _backBlack.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+        _menuback.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+        _menubackBlack.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
         lastBack = whichBack;
     }
     public void ShowTextMenu(int whichScreen)
@@ -1189,7 +1189,7 @@ public class PlayerController : MonoBehaviour
             {
                 deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
                 float fpsNow = 1.0f / deltaTime;
-                avgFps += fpsNow;
+                fpsSum += fpsNow;
                 avgTicks += 1;
             }
             else if (Time.time > 20)
@@ -1197,7 +1197,7 @@ public class PlayerController : MonoBehaviour
                 didReport = true;
                 // If no step landed in the 10 to 20 s window, avgTicks is 0 and the average is a
                 // division by zero.
-                float averageFPS = avgFps / avgTicks;
+                float averageFPS = fpsSum / avgTicks;
                 deltaTime += (Time.deltaTime - deltaTime) * 0.1f;
                 float fpsNow = 1.0f / deltaTime;
                 ReportFPS(averageFPS, fpsNow);
@@ -1229,20 +1229,20 @@ public class PlayerController : MonoBehaviour
         }
         if (lastFront != whichFront)
         {
-            int whichTexture = whichFront % frontWheels.Length;
-            _front.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-            _frontBlack.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-            _menufront.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
-            _menufrontBlack.GetComponent<MeshFilter>().mesh = frontWheels[whichTexture];
+            int frontMeshIndex = whichFront % frontWheels.Length;
+            _front.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+            _frontBlack.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+            _menufront.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
+            _menufrontBlack.GetComponent<MeshFilter>().mesh = frontWheels[frontMeshIndex];
             lastFront = whichFront;
         }
         if (lastBack != whichBack)
         {
-            int z = whichBack % backWheels.Length;
-            _back.GetComponent<MeshFilter>().mesh = backWheels[z];
-            _backBlack.GetComponent<MeshFilter>().mesh = backWheels[z];
-            _menuback.GetComponent<MeshFilter>().mesh = backWheels[z];
-            _menubackBlack.GetComponent<MeshFilter>().mesh = backWheels[z];
+            int backMeshIndex = whichBack % backWheels.Length;
+            _back.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+            _backBlack.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+            _menuback.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
+            _menubackBlack.GetComponent<MeshFilter>().mesh = backWheels[backMeshIndex];
             lastBack = whichBack;
         }
         //ALWAYS ON
@@ -1311,7 +1311,7 @@ public class PlayerController : MonoBehaviour
             oldPosition = transform.position;
         }
 
-        reversing = (moveSpeed <= -0.01f) ? true : false;
+        reversing = moveSpeed <= -0.01f;
 
         breakIndicator.SetActive(false);
         if (moveSpeed > 0.1f)
@@ -1590,7 +1590,7 @@ public class PlayerController : MonoBehaviour
                 }
                 lastAirBourne = Time.time;
 
-                momentum -= Time.deltaTime * 1;
+                momentum -= Time.deltaTime;
                 momentum = Mathf.Clamp(momentum, 0, 10);
                 localMomentum = momentum;
             }
@@ -1628,13 +1628,13 @@ public class PlayerController : MonoBehaviour
                 {
                     if (useRigidbodyForce)
                     {
-                        Vector3 velocity = transform.forward * localMomentum * topSpeed * Time.deltaTime;
-                        _rb.AddForceAtPosition(velocity, forcePoint.transform.position);
+                        Vector3 force = transform.forward * localMomentum * topSpeed * Time.deltaTime;
+                        _rb.AddForceAtPosition(force, forcePoint.transform.position);
                     }
                     else
                     {
-                        Vector3 velocity = transform.forward * localMomentum * topSpeedB * Time.deltaTime;
-                        _rb.MovePosition(gameObject.transform.position + velocity);
+                        Vector3 step = transform.forward * localMomentum * topSpeedB * Time.deltaTime;
+                        _rb.MovePosition(gameObject.transform.position + step);
                     }
                 }
             }
@@ -1675,10 +1675,9 @@ public class PlayerController : MonoBehaviour
                 pedalPlatformB.transform.localEulerAngles = new Vector3(-crankRotation, 0, 0);
             }
             //
-            float cTurnVal = turnValue;
             // The handlebar angle follows turnValue linearly within ±25 degrees. The wrap checks
             // below never trigger at this range.
-            steerValue = ((((cTurnVal * 2) - 1) * 25));
+            steerValue = ((turnValue * 2) - 1) * 25;
             //
             if (steerValue > 180)
             {
@@ -1746,7 +1745,7 @@ public class PlayerController : MonoBehaviour
                 kickStand.SetActive(false);
                 kickstandLeg.SetActive(true);
                 // The lean grows with speed and is then clamped to ±10 degrees.
-                vehicleTilt *= moveSpeed * 1f;
+                vehicleTilt *= moveSpeed;
             }
             iTween.RotateUpdate(vehicleTiltNull, iTween.Hash("rotation", new Vector3(0, 0, Mathf.Clamp(vehicleTilt, -10, 10)), "time", 0.9f, "islocal", true));
         }
