@@ -339,8 +339,8 @@ public class CityMaker : MonoBehaviour
 				// the walk without clearing beyond it.
 				if (_CityGrid [checkpos] == 2 || _CityGrid [checkpos] == 3 || _CityGrid [checkpos] == 4)
 				{
-					Vector2 rotalData = GetRoadType (checkpos);
-					int roadType = (int)rotalData.x;
+					Vector2 rotData = GetRoadType (checkpos);
+					int roadType = (int)rotData.x;
 					if (roadType == 2)
 					{
 						checkedPositions.Add (checkpos);
@@ -475,11 +475,6 @@ public class CityMaker : MonoBehaviour
 		int otherCellB = 0;
 		int otherCellC = 0;
 
-		int checkX = rootCell % cityWidth;
-		int checkY = rootCell / cityWidth;
-
-		float randomValue = Mathf.PerlinNoise ((checkX * randomVal1) + randomSeed + 9999, (checkY * randomVal1) + randomSeed + 9999);
-
 		int checkPos = rootCell + 1;
 		if (checkPos / cityWidth == rootCell / cityWidth && checkPos < citySize && checkPos > 0)
 		{
@@ -611,9 +606,6 @@ public class CityMaker : MonoBehaviour
 
 		for (int i = 0; i < citySize; i++)
 		{
-			int checkX = (i % cityWidth) - (cityWidth / 2);
-			int checkY = (i / cityWidth) - (cityWidth / 2);
-
 			int colourValue = _CityGrid [i];
 
 			if (colourValue == -1)
@@ -780,7 +772,7 @@ public class CityMaker : MonoBehaviour
 	/// </summary>
 	public void AddLod (int whichCell, GameObject _obj, float lodSize)
 	{
-		LODGroup lODGroup = _obj.AddComponent<LODGroup> ();
+		LODGroup lodGroup = _obj.AddComponent<LODGroup> ();
 		LOD[] lodLevels = new LOD[1];
 
 		for (int l = 0; l < 1; l++)
@@ -792,8 +784,8 @@ public class CityMaker : MonoBehaviour
 			lodLevels [l].fadeTransitionWidth = lodSize;
 		}
 
-		lODGroup.SetLODs (lodLevels);
-		lODGroup.RecalculateBounds ();
+		lodGroup.SetLODs (lodLevels);
+		lodGroup.RecalculateBounds ();
 	}
 
 
@@ -982,7 +974,7 @@ public class CityMaker : MonoBehaviour
 			}
 		}
 
-		return new Vector2 ((int)roadTypeNo, (int)rotationValue);
+		return new Vector2 (roadTypeNo, rotationValue);
 	}
 
 	/// <summary>
@@ -1003,26 +995,26 @@ public class CityMaker : MonoBehaviour
 				int shapeNo = (int)rotData.x;
 				int rotVal = (int)rotData.y;
 
-				bool loneRoad = false;
 				bool deadEnd = false;
+				bool loneRoad = false;
 
 				if (shapeNo == 0)
-				{
-					deadEnd = true;
-				}
-
-				if (shapeNo == 1)
 				{
 					loneRoad = true;
 				}
 
-				if (deadEnd)
+				if (shapeNo == 1)
+				{
+					deadEnd = true;
+				}
+
+				if (loneRoad)
 				{
 					// grid pos 0
 					_CityGrid [i] = 0;
 				}
 
-				if (loneRoad)
+				if (deadEnd)
 				{
 					deadEnds.Add (new Vector2 (i, rotVal));
 				}
@@ -1046,14 +1038,13 @@ public class CityMaker : MonoBehaviour
 			{
 				Vector2 rotData = GetRoadType (i);
 				int shapeNo = (int)rotData.x;
-				int rotVal = (int)rotData.y;
-				bool deadEnd = false;
+				bool loneRoad = false;
 				if (shapeNo == 0)
 				{
-					deadEnd = true;
+					loneRoad = true;
 				}
 
-				if (deadEnd)
+				if (loneRoad)
 				{
 					// grid pos 0
 					_CityGrid [i] = 0;
@@ -1069,13 +1060,13 @@ public class CityMaker : MonoBehaviour
 	/// </summary>
 	void MakeOutOfTownRoads ()
 	{
-		int xRoadA = _majorIntersections [(int)(_majorIntersections.Count * 0.25f)];
-		int xRoadB = _majorIntersections [(int)(_majorIntersections.Count * 0.75f)];
+		int exitCellA = _majorIntersections [(int)(_majorIntersections.Count * 0.25f)];
+		int exitCellB = _majorIntersections [(int)(_majorIntersections.Count * 0.75f)];
 
-		int checkXA = xRoadA % cityWidth;
-		int checkYA = xRoadA / cityWidth;
-		int checkXB = xRoadB % cityWidth;
-		int checkYB = xRoadB / cityWidth;
+		int checkXA = exitCellA % cityWidth;
+		int checkYA = exitCellA / cityWidth;
+		int checkXB = exitCellB % cityWidth;
+		int checkYB = exitCellB / cityWidth;
 
 		_outsideCells.xRoadA = checkXA;
 		_outsideCells.xRoadB = checkXB;
@@ -1097,8 +1088,6 @@ public class CityMaker : MonoBehaviour
 
 	void RemoveNonRoadBuildings ()
 	{
-		int emptyCount = 0;
-
 		for (int i = 0; i < citySize; i++)
 		{
 			if (_CityGrid [i] == 1 || _CityGrid [i] == 7 || _CityGrid [i] == 8 || _CityGrid [i] == 9 || _CityGrid [i] == 5 || _CityGrid [i] == 6)
@@ -1108,9 +1097,7 @@ public class CityMaker : MonoBehaviour
 				int maxR = 1;
 				for (int j = 1; j <= maxR; j++)
 				{
-					int valU = j;
-
-					checkPos = i + (cityWidth * valU);
+					checkPos = i + (cityWidth * j);
 					if (checkPos > 0 && checkPos < citySize)
 					{
 						if (_CityGrid [checkPos] == 2 || _CityGrid [checkPos] == 3 || _CityGrid [checkPos] == 4)
@@ -1119,7 +1106,7 @@ public class CityMaker : MonoBehaviour
 						}
 					}
 
-					checkPos = i - (cityWidth * valU);
+					checkPos = i - (cityWidth * j);
 					if (checkPos > 0 && checkPos < citySize)
 					{
 						if (_CityGrid [checkPos] == 2 || _CityGrid [checkPos] == 3 || _CityGrid [checkPos] == 4)
@@ -1127,7 +1114,7 @@ public class CityMaker : MonoBehaviour
 							roadFound++;
 						}
 					}
-					checkPos = i + valU;
+					checkPos = i + j;
 					if (checkPos > 0 && checkPos < citySize)
 					{
 						if (_CityGrid [checkPos] == 2 || _CityGrid [checkPos] == 3 || _CityGrid [checkPos] == 4)
@@ -1136,7 +1123,7 @@ public class CityMaker : MonoBehaviour
 						}
 					}
 
-					checkPos = i - valU;
+					checkPos = i - j;
 					if (checkPos > 0 && checkPos < citySize)
 					{
 						if (_CityGrid [checkPos] == 2 || _CityGrid [checkPos] == 3 || _CityGrid [checkPos] == 4)
@@ -1159,7 +1146,6 @@ public class CityMaker : MonoBehaviour
 				if (roadFound == 0)
 				{
 					_CityGrid [i] = 0;
-					emptyCount++;
 				}
 			}
 
@@ -1229,11 +1215,11 @@ public class CityMaker : MonoBehaviour
 			// 9, otherwise 15. The second test must come after the first so that it wins.
 			if (roadLengthVariability < 0.6f)
 			{
-				roadLengthOuter = (int)((float)mainRoadLength * 0.6f);
+				roadLengthOuter = (int)(mainRoadLength * 0.6f);
 			}
 			if (roadLengthVariability < 0.3f)
 			{
-				roadLengthOuter = (int)((float)mainRoadLength * 0.3f);
+				roadLengthOuter = (int)(mainRoadLength * 0.3f);
 			}
 
 			for (int j = 1; j < roadLengthOuter + 1; j++)
@@ -1350,34 +1336,30 @@ public class CityMaker : MonoBehaviour
 
 				float randomValue = Mathf.PerlinNoise ((checkX * randomVal3) + randomSeed + 9999, (checkY * randomVal3) + randomSeed + 9999);
 
-				float BeachEdge = beachEdgeStart;
-
 				// Each ratio rises from 0 at a border to 1 at beachEdgeStart of the way in. For
 				// example, with width 400 and 0.2, x = 40 gives 0.5. Near the border, noise beats
 				// the ratio more often, so the edge becomes ragged.
-				float vBeach = (float)(checkX) / (cityWidth * BeachEdge);
-				float wBeach = 1f - ((float)checkX - (cityWidth * (1 - BeachEdge))) / (cityWidth * BeachEdge);
+				float leftBeach = checkX / (cityWidth * beachEdgeStart);
+				float rightBeach = 1f - (checkX - (cityWidth * (1 - beachEdgeStart))) / (cityWidth * beachEdgeStart);
 
-				float qBeach = (float)checkY / (cityHeight * BeachEdge);
-				float rBeach = 1 - ((float)checkY - (cityHeight * (1 - BeachEdge))) / (cityHeight * BeachEdge);
+				float bottomBeach = checkY / (cityHeight * beachEdgeStart);
+				float topBeach = 1 - (checkY - (cityHeight * (1 - beachEdgeStart))) / (cityHeight * beachEdgeStart);
 
-				if (randomValue > vBeach || randomValue > wBeach || randomValue > rBeach || randomValue > qBeach)
+				if (randomValue > leftBeach || randomValue > rightBeach || randomValue > topBeach || randomValue > bottomBeach)
 				{
 					_CityGrid [i] = 1;
 				}
 
 
-				float WaterEdge = waterEdgeStart;
+				float leftWater = checkX / (cityWidth * waterEdgeStart);
+				float rightWater = 1f - (checkX - (cityWidth * (1 - waterEdgeStart))) / (cityWidth * waterEdgeStart);
 
-				float vEdgeStart = (float)(checkX) / (cityWidth * WaterEdge);
-				float wEdgeStart = 1f - ((float)checkX - (cityWidth * (1 - WaterEdge))) / (cityWidth * WaterEdge);
-
-				float qEdgeStart = (float)checkY / (cityHeight * WaterEdge);
-				float rEdgeStart = 1 - ((float)checkY - (cityHeight * (1 - WaterEdge))) / (cityHeight * WaterEdge);
+				float bottomWater = checkY / (cityHeight * waterEdgeStart);
+				float topWater = 1 - (checkY - (cityHeight * (1 - waterEdgeStart))) / (cityHeight * waterEdgeStart);
 
 				// The water edge is narrower and applied after the beach edge, so water overrides
 				// beach on cells both would change.
-				if (randomValue > vEdgeStart || randomValue > wEdgeStart || randomValue > rEdgeStart || randomValue > qEdgeStart)
+				if (randomValue > leftWater || randomValue > rightWater || randomValue > topWater || randomValue > bottomWater)
 				{
 					_CityGrid [i] = 0;
 				}
@@ -1472,17 +1454,15 @@ public class CityMaker : MonoBehaviour
 
 			float randomValue = Mathf.PerlinNoise ((checkX * randomVal3) + randomSeed + 9999, (checkY * randomVal3) + randomSeed + 9999);
 
-			float WaterEdge = waterEdgeStart;
+			float leftWater = checkX / (cityWidth * waterEdgeStart);
+			float rightWater = 1f - (checkX - (cityWidth * (1 - waterEdgeStart))) / (cityWidth * waterEdgeStart);
 
-			float vEdgeStart = (float)(checkX) / (cityWidth * WaterEdge);
-			float wEdgeStart = 1f - ((float)checkX - (cityWidth * (1 - WaterEdge))) / (cityWidth * WaterEdge);
-
-			float qEdgeStart = (float)checkY / (cityHeight * WaterEdge);
-			float rEdgeStart = 1 - ((float)checkY - (cityHeight * (1 - WaterEdge))) / (cityHeight * WaterEdge);
+			float bottomWater = checkY / (cityHeight * waterEdgeStart);
+			float topWater = 1 - (checkY - (cityHeight * (1 - waterEdgeStart))) / (cityHeight * waterEdgeStart);
 
 			// This repeats the water-edge erosion over the filled city, but keeps road codes so
 			// exit roads still reach the border.
-			if (randomValue > vEdgeStart || randomValue > wEdgeStart || randomValue > rEdgeStart || randomValue > qEdgeStart)
+			if (randomValue > leftWater || randomValue > rightWater || randomValue > topWater || randomValue > bottomWater)
 			{
 				if (_CityGrid [i] != 2 && _CityGrid [i] != 3 && _CityGrid [i] != 4)
 				{
@@ -1551,46 +1531,44 @@ public class CityMaker : MonoBehaviour
 		for (int i = 0; i < citySize; i++)
 		{
 			int gridValue = _CityGrid [i];
-			int indexValue = i;
 			if (gridValue == 0)
 			{
-				int roadFound = -1;
 				int northRank = -1;
 				int southRank = -1;
 				int eastRank = -1;
 				int westRank = -1;
 
-				int checkPos = indexValue + cityWidth;
+				int checkPos = i + cityWidth;
 				if (checkPos > 0 && checkPos < citySize)
 				{
-					northRank = (_CityGrid [checkPos]);
+					northRank = _CityGrid [checkPos];
 				} else
 				{
 					northRank = 0;
 				}
 
-				checkPos = indexValue - cityWidth;
+				checkPos = i - cityWidth;
 				if (checkPos > 0 && checkPos < citySize)
 				{
-					southRank = (_CityGrid [checkPos]);
+					southRank = _CityGrid [checkPos];
 				} else
 				{
 					southRank = 0;
 				}
 
-				checkPos = indexValue + 1;
+				checkPos = i + 1;
 				if (checkPos > 0 && checkPos < citySize)
 				{
-					eastRank = (_CityGrid [checkPos]);
+					eastRank = _CityGrid [checkPos];
 				} else
 				{
 					eastRank = 0;
 				}
 
-				checkPos = indexValue - 1;
+				checkPos = i - 1;
 				if (checkPos > 0 && checkPos < citySize)
 				{
-					westRank = (_CityGrid [checkPos]);
+					westRank = _CityGrid [checkPos];
 				} else
 				{
 					westRank = 0;
@@ -1689,7 +1667,7 @@ public class CityMaker : MonoBehaviour
 
 			if (colorVal != -1 && colorVal != 9 && colorVal != 0)
 			{
-				GameObject _spawned = (GameObject)Instantiate (cubePrefab, Vector3.zero, Quaternion.identity, _worldCells.transform);
+				GameObject _spawned = Instantiate (cubePrefab, Vector3.zero, Quaternion.identity, _worldCells.transform);
 
 				int checkX = i % cityWidth;
 				int checkY = i / cityWidth;
@@ -1706,10 +1684,6 @@ public class CityMaker : MonoBehaviour
 				_spawned.name = "Node_" + i;
 				_spawned.GetComponent <WorldTile> ().SpawnedIn (i, checkX, checkY);
 				spawnedObjects.Add (_spawned.GetComponent <WorldTile> ());
-
-				int checkX1 = i % cityWidth;
-				int checkY1 = i / cityWidth;
-				float randomValue = Mathf.PerlinNoise ((checkX1 * randomVal2) + randomSeed + 9999, (checkY1 * randomVal2) + randomSeed + 9999);
 			} else
 			{
 				// A null is stored for every skipped cell, so spawnedObjects[i] always matches
