@@ -84,8 +84,8 @@ public class WorldTile : MonoBehaviour
             float noise = Mathf.PerlinNoise(xCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999, yCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999); //calculate perlin noise
             // PerlinNoise gives roughly 0..1, so noise*30 truncated and mod 4 picks one of 0, 90,
             // 180, 270 degrees. For example noise 0.5 gives 15 % 4 = 3, so 270.
-            int Rotation = ((int)(noise * 30) % 4) * 90; //calculate mod division value
-            transform.localEulerAngles = new Vector3(0, Rotation, 0);
+            int rotation = ((int)(noise * 30) % 4) * 90; //calculate mod division value
+            transform.localEulerAngles = new Vector3(0, rotation, 0);
 
             if (currentMesh == 11)
             {//anim light variations
@@ -117,30 +117,30 @@ public class WorldTile : MonoBehaviour
             //do a rotation based on coords calculation
             int xCoord = myIndex % _cityMaker.cityWidth;
             int yCoord = myIndex / _cityMaker.cityWidth;
-            float nose = Mathf.PerlinNoise(xCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999, yCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999); //calculate perlin nose
+            float noise = Mathf.PerlinNoise(xCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999, yCoord * _cityMaker.randomVal2 + _cityMaker.randomSeed + 999); //calculate perlin noise
 
             //do a secondary calculation for a offset variant
-            if (nose > 0.15f && nose <= 0.3f)
+            if (noise > 0.15f && noise <= 0.3f)
             {
                 currentMesh = 16;
             }
 
-            if (nose > 0.45f && nose <= 0.6f)
+            if (noise > 0.45f && noise <= 0.6f)
             {
                 currentMesh = 17;
             }
 
-            if (nose > 0.6f && nose <= 0.85f)
+            if (noise > 0.6f && noise <= 0.85f)
             {
                 currentMesh = 18;
             }
 
-            if (nose > 0.85f && nose <= 1f)
+            if (noise > 0.85f && noise <= 1f)
             {
                 currentMesh = 19;
             }
 
-            offset = ((int)(nose * 30) % 4) * 90;
+            offset = ((int)(noise * 30) % 4) * 90;
             transform.localEulerAngles = new Vector3(0, offset, 0);
         }
 
@@ -219,8 +219,8 @@ public class WorldTile : MonoBehaviour
         First, see if we are a road coord
         */
 
-        int offs1 = 0;
-        int meshes = 0;
+        int roadRotation = 0;
+        int roadPiece = 0;
 
         if (isRoad)
         {
@@ -234,49 +234,49 @@ public class WorldTile : MonoBehaviour
 			 * |  3  |
 			 * +-----+
 			 */
-            int indexOffset = 0;
+            int roadMask = 0;
             // Neighbour road flags form a 4-bit mask: above=1, right=2, below=4, left=8. A tile
             // with road above and below gives 1+4=5, a straight; all four gives 15, a 4-way.
-            if (cellAbove == 2 || cellAbove == 3 || cellAbove == 4) { indexOffset += 1; }
-            if (cellRight == 2 || cellRight == 3 || cellRight == 4) { indexOffset += 2; }
-            if (cellBelow == 2 || cellBelow == 3 || cellBelow == 4) { indexOffset += 4; }
-            if (cellLeft == 2 || cellLeft == 3 || cellLeft == 4) { indexOffset += 8; }
-            switch (indexOffset)
+            if (cellAbove == 2 || cellAbove == 3 || cellAbove == 4) { roadMask += 1; }
+            if (cellRight == 2 || cellRight == 3 || cellRight == 4) { roadMask += 2; }
+            if (cellBelow == 2 || cellBelow == 3 || cellBelow == 4) { roadMask += 4; }
+            if (cellLeft == 2 || cellLeft == 3 || cellLeft == 4) { roadMask += 8; }
+            switch (roadMask)
             {
                 //cases go clockwise counting up around the board
                 //DEAD ENDS
-                case 1: meshes = 1; offs1 = 180; break; //top
-                case 2: meshes = 1; offs1 = -90; break; //right
-                case 4: meshes = 1; offs1 = 0; break; //bottom
-                case 8: meshes = 1; offs1 = 90; break; //left
+                case 1: roadPiece = 1; roadRotation = 180; break; //top
+                case 2: roadPiece = 1; roadRotation = -90; break; //right
+                case 4: roadPiece = 1; roadRotation = 0; break; //bottom
+                case 8: roadPiece = 1; roadRotation = 90; break; //left
 
                 //STRAIGHTS
-                case 5: meshes = 2; offs1 = 0; break; //top down
-                case 10: meshes = 2; offs1 = 90; break; //left right
+                case 5: roadPiece = 2; roadRotation = 0; break; //top down
+                case 10: roadPiece = 2; roadRotation = 90; break; //left right
 
                 //CORNERDS START FROM BOTTOM TO TOP
-                case 3: meshes = 3; offs1 = 180; break; //top right
-                case 6: meshes = 3; offs1 = -90; break; //right bottom
-                case 12: meshes = 3; offs1 = 0; break; //bottom left
-                case 9: meshes = 3; offs1 = 90; break; //left top
+                case 3: roadPiece = 3; roadRotation = 180; break; //top right
+                case 6: roadPiece = 3; roadRotation = -90; break; //right bottom
+                case 12: roadPiece = 3; roadRotation = 0; break; //bottom left
+                case 9: roadPiece = 3; roadRotation = 90; break; //left top
 
                 //3 WAYS
-                case 14: meshes = 4; offs1 = -90; break; //left right bottom
-                case 7: meshes = 4; offs1 = 180; break; //top right left
-                case 11: meshes = 4; offs1 = 90; break; //left top bottom
-                case 13: meshes = 4; offs1 = 0; break; //top right bottom
+                case 14: roadPiece = 4; roadRotation = -90; break; //left right bottom
+                case 7: roadPiece = 4; roadRotation = 180; break; //top right left
+                case 11: roadPiece = 4; roadRotation = 90; break; //left top bottom
+                case 13: roadPiece = 4; roadRotation = 0; break; //top right bottom
 
                 //4 WAYS
-                case 15: meshes = 5; offs1 = 0; break; //top right left bottom
+                case 15: roadPiece = 5; roadRotation = 0; break; //top right left bottom
 
                 case 0://do this by default
-                default: meshes = 0; break;
+                default: roadPiece = 0; break;
             }
 
             // Road meshes sit at 10 plus the piece kind: 10 no road neighbours, 11 dead end, 12
             // straight, 13 corner, 14 3-way, 15 4-way. The mesh array must keep that order.
-            currentMesh = 10 + meshes;
-            transform.localEulerAngles = new Vector3(0, offs1, 0);
+            currentMesh = 10 + roadPiece;
+            transform.localEulerAngles = new Vector3(0, roadRotation, 0);
 
             //change only to cloverleaf road types
             if (currentMesh == 12) //we only do this for roads that connect to themselves however that makes this scan a much smaller group of roads to work with. Up/down/left/right are unaffected
@@ -286,7 +286,7 @@ public class WorldTile : MonoBehaviour
                 hasBikeLane = true;
 
                 //straightaways
-                if (indexOffset == 5) //if we are facing up/down basically - meaning + cell index will be a +25 value amount because width == 25 (if move upwards 1 tile, add cityWidth to our index value)
+                if (roadMask == 5) //if we are facing up/down basically - meaning + cell index will be a +25 value amount because width == 25 (if move upwards 1 tile, add cityWidth to our index value)
                 {
                     //here, we should check if the top/bottom of the straitway is a different road or not
                     Vector2 aboveCheck = GetRoadValue(aboveValue);
@@ -314,11 +314,11 @@ public class WorldTile : MonoBehaviour
                     //d) if neither are transition roads
                     if ((int)aboveCheck.x != 2 && (int)belowCheck.x != 2) { currentMesh = 12; }
                 }
-                else if (indexOffset == 10)//same stuff but facing left/right
+                else if (roadMask == 10)//same stuff but facing left/right
                 {
                     //here, we should check if the left/right of the straitway is a different road or not
-                    Vector2 rightCheck = GetRoadValue(leftValue);
-                    Vector2 leftCheck = GetRoadValue(rightValue);
+                    Vector2 leftCheck = GetRoadValue(leftValue);
+                    Vector2 rightCheck = GetRoadValue(rightValue);
 
                     /*
 					 * -------
@@ -326,17 +326,17 @@ public class WorldTile : MonoBehaviour
 					 * |a|c|b|
 					 * -------
 					 */
-                    if ((int)rightCheck.x == 2 && (int)leftCheck.x == 2) { if (offs1 == 90 || offs1 == -90 || offs1 == 270 || offs1 == -270) { currentMesh = 21; hasBikeLane = false; /*transverse version with no bike lane*/  } else { currentMesh = 20; } }
-                    else if ((int)rightCheck.x == 2 && (int)leftCheck.x != 2) { isTransitionRoad = true; rot = 180; }
-                    else if ((int)rightCheck.x != 2 && (int)leftCheck.x == 2) { isTransitionRoad = true; }
-                    if ((int)rightCheck.x != 2 && (int)leftCheck.x != 2) { currentMesh = 12; }
+                    if ((int)leftCheck.x == 2 && (int)rightCheck.x == 2) { if (roadRotation == 90 || roadRotation == -90 || roadRotation == 270 || roadRotation == -270) { currentMesh = 21; hasBikeLane = false; /*transverse version with no bike lane*/  } else { currentMesh = 20; } }
+                    else if ((int)leftCheck.x == 2 && (int)rightCheck.x != 2) { isTransitionRoad = true; rot = 180; }
+                    else if ((int)leftCheck.x != 2 && (int)rightCheck.x == 2) { isTransitionRoad = true; }
+                    if ((int)leftCheck.x != 2 && (int)rightCheck.x != 2) { currentMesh = 12; }
                 }
 
                 //WHEN DO WE DO BIKE LANE CHANGES!!!
                 if (isTransitionRoad) //cloverleafs/transition roads
                 {
                     // no bike lane for transverse pieces
-                    if (offs1 == 90 || offs1 == -90 || offs1 == 270 || offs1 == -270) { currentMesh = 23; hasBikeLane = false; }
+                    if (roadRotation == 90 || roadRotation == -90 || roadRotation == 270 || roadRotation == -270) { currentMesh = 23; hasBikeLane = false; }
                     else { currentMesh = 22; }
                     transform.localEulerAngles += new Vector3(0, rot, 0);
                 }
@@ -413,45 +413,45 @@ public class WorldTile : MonoBehaviour
         // that call earlier would corrupt the tile's own state.
         currentMesh = _cityMaker._CityGrid[cellIndex] % 10;
         //project values into something to return/restore
-        int val = 0;
-        int mod = 0;
-        int cv = 0;
-        if (cellAbove == 2 || cellAbove == 3 || cellAbove == 4) { cv += 1; }
-        if (cellRight == 2 || cellRight == 3 || cellRight == 4) { cv += 2; }
-        if (cellBelow == 2 || cellBelow == 3 || cellBelow == 4) { cv += 4; }
-        if (cellLeft == 2 || cellLeft == 3 || cellLeft == 4) { cv += 8; }
-        switch (cv)
+        int roadPiece = 0;
+        int roadRotation = 0;
+        int roadMask = 0;
+        if (cellAbove == 2 || cellAbove == 3 || cellAbove == 4) { roadMask += 1; }
+        if (cellRight == 2 || cellRight == 3 || cellRight == 4) { roadMask += 2; }
+        if (cellBelow == 2 || cellBelow == 3 || cellBelow == 4) { roadMask += 4; }
+        if (cellLeft == 2 || cellLeft == 3 || cellLeft == 4) { roadMask += 8; }
+        switch (roadMask)
         {
             //cases go clockwise counting up around the board
             //DEAD ENDS
-            case 1: val = 1; mod = 180; break; //top
-            case 2: val = 1; mod = -90; break; //right
-            case 4: val = 1; mod = 0; break; //bottom
-            case 8: val = 1; mod = 90; break; //left
+            case 1: roadPiece = 1; roadRotation = 180; break; //top
+            case 2: roadPiece = 1; roadRotation = -90; break; //right
+            case 4: roadPiece = 1; roadRotation = 0; break; //bottom
+            case 8: roadPiece = 1; roadRotation = 90; break; //left
 
             //STRAIGHTS
-            case 5: val = 2; mod = 0; break; //top down
-            case 10: val = 2; mod = 90; break; //left right
+            case 5: roadPiece = 2; roadRotation = 0; break; //top down
+            case 10: roadPiece = 2; roadRotation = 90; break; //left right
 
             //CORNERDS START FROM BOTTOM TO TOP
-            case 3: val = 3; mod = 180; break; //top right
-            case 6: val = 3; mod = -90; break; //right bottom
-            case 12: val = 3; mod = 0; break; //bottom left
-            case 9: val = 3; mod = 90; break; //left top
+            case 3: roadPiece = 3; roadRotation = 180; break; //top right
+            case 6: roadPiece = 3; roadRotation = -90; break; //right bottom
+            case 12: roadPiece = 3; roadRotation = 0; break; //bottom left
+            case 9: roadPiece = 3; roadRotation = 90; break; //left top
 
             //3 WAYS
-            case 14: val = 4; mod = -90; break; //left right bottom
-            case 7: val = 4; mod = 180; break; //top right left
-            case 11: val = 4; mod = 90; break; //left top bottom
-            case 13: val = 4; mod = 0; break; //top right bottom
+            case 14: roadPiece = 4; roadRotation = -90; break; //left right bottom
+            case 7: roadPiece = 4; roadRotation = 180; break; //top right left
+            case 11: roadPiece = 4; roadRotation = 90; break; //left top bottom
+            case 13: roadPiece = 4; roadRotation = 0; break; //top right bottom
 
             //4 WAYS
-            case 15: val = 5; mod = 0; break; //top right left bottom
+            case 15: roadPiece = 5; roadRotation = 0; break; //top right left bottom
 
             case 0://do this by default
-            default: val = 0; break;
+            default: roadPiece = 0; break;
         }
-        return new Vector2(val, mod);
+        return new Vector2(roadPiece, roadRotation);
     }
 
     public void UpdateTile()
@@ -475,8 +475,8 @@ public class WorldTile : MonoBehaviour
         if (useFrustrumCulling && useDistanceCulling)
         {
             //calculate Distance in x/y plane only
-            float tD = Vector2.Distance(_cityMaker.roadMaker.coords, new Vector2(myXvalue, myYvalue));
-            bool distanceCheck = tD > maxRenderDistance;
+            float distance = Vector2.Distance(_cityMaker.roadMaker.coords, new Vector2(myXvalue, myYvalue));
+            bool distanceCheck = distance > maxRenderDistance;
 
             //calculate FC angles
             float maxFcAngle = frustramAngle - _cityMaker.player.transform.eulerAngles.y;
@@ -484,10 +484,9 @@ public class WorldTile : MonoBehaviour
             //sort or get correct values for fc's
             if (maxFcAngle < minFcAngle)
             {
-                float tempSave = minFcAngle;
-                float tempSave2 = maxFcAngle;
-                minFcAngle = tempSave2 * 1;
-                maxFcAngle = tempSave * 1;
+                float oldMin = minFcAngle;
+                minFcAngle = maxFcAngle;
+                maxFcAngle = oldMin;
             }
             //turn into relative 180/-180 angles, as the cell angle is below
             minFcAngle %= 360;
@@ -520,7 +519,7 @@ public class WorldTile : MonoBehaviour
                 " - min: " + minFcAngle +
                 " - max: " + maxFcAngle);
 
-            print("A is " + angleCell + " and D is " + tD);
+            print("A is " + angleCell + " and D is " + distance);
 
             if (!distanceCheck && angleCheck) { _meshRenderer.enabled = true; }
             else { _meshRenderer.enabled = false; }
