@@ -438,14 +438,12 @@ public class OutsideWorldCells : MonoBehaviour
 
                             if (roadType != 0)
                             {
-                                Vector2 location = new Vector2(x, y);
-                                int type = roadType;
                                 int rot = rotVal + 90;
                                 print("MAKE ROAD HERE " + coords + " rot is " + rot);
                                 // drawnCells and cellData are parallel lists, so entry i of each
                                 // describes the same road cell. Both must change together.
-                                drawnCells.Add(location);
-                                cellData.Add(new Vector2(type, rot));
+                                drawnCells.Add(coords);
+                                cellData.Add(new Vector2(roadType, rot));
                             }
                         }
                     }
@@ -517,10 +515,7 @@ public class OutsideWorldCells : MonoBehaviour
     /// </summary>
     public Vector2 _GetMesh(int x, int y)
     {
-        int roadPoint = 0;
-
-        int myX = x;
-        int myY = y;
+        int tileId = 0;
 
         // This equals x + y * (cityWidth + 1). Zero becomes 1; otherwise the modulus tests below
         // would place a building at the origin.
@@ -528,8 +523,8 @@ public class OutsideWorldCells : MonoBehaviour
         if (rand == 0)
             rand = 1;
 
-        float val = Mathf.PerlinNoise(((float)myX * _cityMaker.forestNoiseScale) + _cityMaker.randomSeed + 9999f, ((float)myY * _cityMaker.forestNoiseScale) + _cityMaker.randomSeed + 9999f);
-        float valB = Mathf.PerlinNoise(((float)myX * _cityMaker.forestNoiseScaleB) + _cityMaker.randomSeed + 9939f, ((float)myY * _cityMaker.forestNoiseScaleB) + _cityMaker.randomSeed + 9939f);
+        float val = Mathf.PerlinNoise((x * _cityMaker.forestNoiseScale) + _cityMaker.randomSeed + 9999f, (y * _cityMaker.forestNoiseScale) + _cityMaker.randomSeed + 9999f);
+        float valB = Mathf.PerlinNoise((x * _cityMaker.forestNoiseScaleB) + _cityMaker.randomSeed + 9939f, (y * _cityMaker.forestNoiseScaleB) + _cityMaker.randomSeed + 9939f);
         // The second noise field splits tiles into the A and B sets.
         bool isB = valB > 0.5f;
 
@@ -539,16 +534,16 @@ public class OutsideWorldCells : MonoBehaviour
             if (inVrFringes)
             {
                 if (isB) // vr forest many
-                    roadPoint = 22;
+                    tileId = 22;
                 else
-                    roadPoint = 16;
+                    tileId = 16;
             }
             else
             { // default forest patterns
                 if (isB)
-                    roadPoint = 9;
+                    tileId = 9;
                 else
-                    roadPoint = 2;
+                    tileId = 2;
             }
         }
         else if (val > _cityMaker.cutOff + _cityMaker.stepSize)
@@ -556,16 +551,16 @@ public class OutsideWorldCells : MonoBehaviour
             if (inVrFringes)
             {
                 if (isB)
-                    roadPoint = 23;
+                    tileId = 23;
                 else
-                    roadPoint = 17;
+                    tileId = 17;
             }
             else
             {
                 if (isB)
-                    roadPoint = 10;
+                    tileId = 10;
                 else
-                    roadPoint = 3;
+                    tileId = 3;
             }
         }
         else if (val > _cityMaker.cutOff)
@@ -580,9 +575,9 @@ public class OutsideWorldCells : MonoBehaviour
                     if (rem < 0)
                         rem *= -1;
                     if (rem % 2 == 0)
-                        roadPoint = 24;
+                        tileId = 24;
                     else
-                        roadPoint = 25;
+                        tileId = 25;
                 }
                 else
                 {
@@ -592,25 +587,25 @@ public class OutsideWorldCells : MonoBehaviour
                     if (rem % 2 == 0)
                     {
                         if (isB)
-                            roadPoint = 24;
+                            tileId = 24;
                         else
-                            roadPoint = 18;
+                            tileId = 18;
                     }
                     else
                     {
                         if (isB)
-                            roadPoint = 25;
+                            tileId = 25;
                         else
-                            roadPoint = 19;
+                            tileId = 19;
                     }
                 }
             }
             else
             {
                 if (isB)
-                    roadPoint = 11;
+                    tileId = 11;
                 else
-                    roadPoint = 4;
+                    tileId = 4;
             }
         }
 
@@ -631,20 +626,20 @@ public class OutsideWorldCells : MonoBehaviour
                 // meshes.
                 switch (rem % 5)
                 {
-                    case 0: roadPoint = 28; break;
-                    case 1: roadPoint = 29; break;
-                    case 2: roadPoint = 30; break;
-                    case 3: roadPoint = 31; break;
-                    case 4: roadPoint = 32; break;
+                    case 0: tileId = 28; break;
+                    case 1: tileId = 29; break;
+                    case 2: tileId = 30; break;
+                    case 3: tileId = 31; break;
+                    case 4: tileId = 32; break;
                 }
 
             }
             else
             {
                 if (isB)
-                    roadPoint = 12;
+                    tileId = 12;
                 else
-                    roadPoint = 5;
+                    tileId = 5;
             }
         }
         // horizontal
@@ -655,16 +650,16 @@ public class OutsideWorldCells : MonoBehaviour
             if (inVrFringes)
             {
                 if (isB)
-                    roadPoint = 26;
+                    tileId = 26;
                 else
-                    roadPoint = 20;
+                    tileId = 20;
             }
             else
             {
                 if (isB)
-                    roadPoint = 13;
+                    tileId = 13;
                 else
-                    roadPoint = 6;
+                    tileId = 6;
             }
         }
         // vertical
@@ -675,16 +670,16 @@ public class OutsideWorldCells : MonoBehaviour
             if (inVrFringes)
             {
                 if (isB)
-                    roadPoint = 26;
+                    tileId = 26;
                 else
-                    roadPoint = 20;
+                    tileId = 20;
             }
             else
             {
                 if (isB)
-                    roadPoint = 13;
+                    tileId = 13;
                 else
-                    roadPoint = 6;
+                    tileId = 6;
             }
         }
 
@@ -700,16 +695,16 @@ public class OutsideWorldCells : MonoBehaviour
                     if (inVrFringes)
                     {
                         if (isB)
-                            roadPoint = 26;
+                            tileId = 26;
                         else
-                            roadPoint = 20;
+                            tileId = 20;
                     }
                     else
                     {
                         if (isB)
-                            roadPoint = 13;
+                            tileId = 13;
                         else
-                            roadPoint = 6;
+                            tileId = 6;
                     }
                 }
             }
@@ -726,16 +721,16 @@ public class OutsideWorldCells : MonoBehaviour
                     if (inVrFringes)
                     {
                         if (isB)
-                            roadPoint = 26;
+                            tileId = 26;
                         else
-                            roadPoint = 20;
+                            tileId = 20;
                     }
                     else
                     {
                         if (isB)
-                            roadPoint = 13;
+                            tileId = 13;
                         else
-                            roadPoint = 6;
+                            tileId = 6;
                     }
                 }
             }
@@ -749,16 +744,16 @@ public class OutsideWorldCells : MonoBehaviour
                 if (inVrFringes)
                 {
                     if (isB)
-                        roadPoint = 27;
+                        tileId = 27;
                     else
-                        roadPoint = 21;
+                        tileId = 21;
                 }
                 else
                 {
                     if (isB)
-                        roadPoint = 14;
+                        tileId = 14;
                     else
-                        roadPoint = 7;
+                        tileId = 7;
                 }
             }
         }
@@ -768,19 +763,19 @@ public class OutsideWorldCells : MonoBehaviour
             if (inVrFringes)
             {
                 if (isB)
-                    roadPoint = 27;
+                    tileId = 27;
                 else
-                    roadPoint = 21;
+                    tileId = 21;
             }
             else
             {
                 if (isB)
-                    roadPoint = 14;
+                    tileId = 14;
                 else
-                    roadPoint = 7;
+                    tileId = 7;
             }
         }
 
-        return new Vector2((float)roadPoint, (float)rotVal);
+        return new Vector2(tileId, rotVal);
     }
 }
