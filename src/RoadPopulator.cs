@@ -170,7 +170,6 @@ public class RoadPopulator : MonoBehaviour
         _SpawnedCars.transform.parent = this.gameObject.transform;
         _SpawnedCars.transform.localPosition = Vector3.zero;
         _SpawnedCars.transform.localScale = Vector3.one;
-        spawnedCars.Clear();
 
         activeCells.Clear();
         outerCells.Clear();
@@ -221,12 +220,12 @@ public class RoadPopulator : MonoBehaviour
             // Both axes are checked against cityWidth, so the grid is treated as square here.
             if (xLoc >= 0 && xLoc < _cityMaker.cityWidth && yLoc >= 0 && yLoc < _cityMaker.cityWidth)
             {
-                int newIndex = xLoc + yLoc * _cityMaker.cityWidth;
-                if (newIndex >= 0 && newIndex < _cityMaker.citySize)
+                int cellIndex = xLoc + yLoc * _cityMaker.cityWidth;
+                if (cellIndex >= 0 && cellIndex < _cityMaker.citySize)
                 {
                     // Only these grid values count as road cells; CreateRoad gives value 8 its own
                     // handling.
-                    if (_cityMaker._CityGrid[newIndex] == 2 || _cityMaker._CityGrid[newIndex] == 3 || _cityMaker._CityGrid[newIndex] == 4 || _cityMaker._CityGrid[newIndex] == 8)
+                    if (_cityMaker._CityGrid[cellIndex] == 2 || _cityMaker._CityGrid[cellIndex] == 3 || _cityMaker._CityGrid[cellIndex] == 4 || _cityMaker._CityGrid[cellIndex] == 8)
                     {
                         newCells.Add(new Vector2(xLoc, yLoc));
                     }
@@ -237,11 +236,11 @@ public class RoadPopulator : MonoBehaviour
                 if (xLoc < 0 || xLoc >= _cityMaker.cityWidth || yLoc < 0 || yLoc >= _cityMaker.cityWidth)
                 {
                     Vector2 outsideCell = _cityMaker._outsideCells._GetMesh(xLoc, yLoc);
-                    int outerByInt = (int)outsideCell.x;
+                    int outerTileId = (int)outsideCell.x;
                     // Outside cells are kept only when their mesh id is one of these values; this
                     // list has to match what the second pass creates or outer pieces are removed
                     // as soon as they are placed.
-                    if (outerByInt == 26 || outerByInt == 20 || outerByInt == 13 || outerByInt == 6 || outerByInt == 27 || outerByInt == 21 || outerByInt == 14 || outerByInt == 7)
+                    if (outerTileId == 26 || outerTileId == 20 || outerTileId == 13 || outerTileId == 6 || outerTileId == 27 || outerTileId == 21 || outerTileId == 14 || outerTileId == 7)
                     {
                         outerNewCells.Add(new Vector2(xLoc, yLoc));
                     }
@@ -282,23 +281,23 @@ public class RoadPopulator : MonoBehaviour
                 Vector2 outsideCell = new Vector2(xCell + xIndex, yCell + yIndex);
                 if (!outerCells.Contains(outsideCell))
                 {
-                    int xInt = 0;
-                    int yInt = 0;
+                    int outerRoadType = 0;
+                    int outerRoadRot = 0;
                     // Outer cells take their type and rotation from outsideCells.cellData at the
                     // same index as in drawnCells; a cell not drawn there keeps type 0 and is
                     // skipped.
                     if (_cityMaker._outsideCells.drawnCells.Contains(outsideCell))
                     {
-                        Vector2 m = _cityMaker._outsideCells.cellData[_cityMaker._outsideCells.drawnCells.IndexOf(outsideCell)];
-                        xInt = (int)m.x;
-                        yInt = (int)m.y;
+                        Vector2 cellInfo = _cityMaker._outsideCells.cellData[_cityMaker._outsideCells.drawnCells.IndexOf(outsideCell)];
+                        outerRoadType = (int)cellInfo.x;
+                        outerRoadRot = (int)cellInfo.y;
 
                     }
 
-                    if (xInt != 0)
+                    if (outerRoadType != 0)
                     {
                         print("create road " + outsideCell);
-                        CreateRoad(outsideCell, true, i, xInt, yInt);
+                        CreateRoad(outsideCell, true, i, outerRoadType, outerRoadRot);
                     }
                 }
             }
@@ -354,10 +353,9 @@ public class RoadPopulator : MonoBehaviour
         {
             currentCellIndex = -1;
         }
-        int i = gridIndex;
         int doubleRadius = roadDrawRadius * 2 + 1;
-        int xIndex = (i % doubleRadius) - roadDrawRadius;
-        int yIndex = (i / doubleRadius) - roadDrawRadius;
+        int xIndex = (gridIndex % doubleRadius) - roadDrawRadius;
+        int yIndex = (gridIndex / doubleRadius) - roadDrawRadius;
         int currentCellRoadType = 0;
         int currentCellRoadRot = 0;
         int x = (int)_cellCoord.x;
@@ -537,7 +535,7 @@ public class RoadPopulator : MonoBehaviour
                                 spawnedCars.Add(vehicle);
                                 vehicle.name = "Car " + Time.time;
                                 AutoVehicle v = vehicle.GetComponent<AutoVehicle>();
-                                v.myVehicleIndex = i;
+                                v.myVehicleIndex = gridIndex;
                                 v.xCell = x; v.yCell = y;
                                 v._cityMaker = _cityMaker;
                                 v.player = player;
@@ -592,23 +590,23 @@ public class RoadPopulator : MonoBehaviour
                                     vehicle.transform.localScale = Vector3.one * carScale;
                                     vehicle.transform.eulerAngles = new Vector3(0, rot, 0);
                                     spawnedBikes.Add(vehicle);
-                                    AutoVehicle v1 = vehicle.GetComponent<AutoVehicle>();
+                                    AutoVehicle v = vehicle.GetComponent<AutoVehicle>();
                                     // Pooled agents may come back from ragdoll mode, so ragdoll is
                                     // cleared before reuse.
-                                    v1.ragdollMode = false;
-                                    v1._ragdollController.DeactivateRagdoll();
+                                    v.ragdollMode = false;
+                                    v._ragdollController.DeactivateRagdoll();
                                     vehicle.name = "Bike " + Time.time;
-                                    v1._cityMaker = _cityMaker;
-                                    v1.player = player;
-                                    v1.halted = false;
-                                    v1.myVehicleIndex = i;
-                                    v1.xCell = x; v1.yCell = y;
-                                    v1.currentTarget = node.bicycleSpawns[(whichSpawn % node.bicycleSpawns.Length)].GetComponent<GoalData>().nextGoal;
-                                    v1.transform.LookAt(v1.currentTarget.transform.position);
-                                    v1.transform.localEulerAngles = new Vector3(0f, v1.transform.localEulerAngles.y, 0f);
-                                    if (vehicle.GetComponent<AutoVehicle>().nightLights != null)
+                                    v._cityMaker = _cityMaker;
+                                    v.player = player;
+                                    v.halted = false;
+                                    v.myVehicleIndex = gridIndex;
+                                    v.xCell = x; v.yCell = y;
+                                    v.currentTarget = node.bicycleSpawns[(whichSpawn % node.bicycleSpawns.Length)].GetComponent<GoalData>().nextGoal;
+                                    v.transform.LookAt(v.currentTarget.transform.position);
+                                    v.transform.localEulerAngles = new Vector3(0f, v.transform.localEulerAngles.y, 0f);
+                                    if (v.nightLights != null)
                                     {
-                                        vehicle.GetComponent<AutoVehicle>().nightLights.SetActive(_timeOfDay.lightState);
+                                        v.nightLights.SetActive(_timeOfDay.lightState);
                                     }
                                 }
                             }
@@ -653,18 +651,18 @@ public class RoadPopulator : MonoBehaviour
                                         vehicle.transform.localScale = Vector3.one * carScale;
                                         vehicle.transform.eulerAngles = new Vector3(0, rot, 0);
                                         spawnedHumans.Add(vehicle);
-                                        AutoVehicle v1 = vehicle.GetComponent<AutoVehicle>();
-                                        v1.ragdollMode = false;
-                                        v1._ragdollController.DeactivateRagdoll();
-                                        v1.myVehicleIndex = i;
-                                        v1.xCell = x; v1.yCell = y;
-                                        v1._cityMaker = _cityMaker;
-                                        v1.player = player;
-                                        v1.halted = false;
+                                        AutoVehicle v = vehicle.GetComponent<AutoVehicle>();
+                                        v.ragdollMode = false;
+                                        v._ragdollController.DeactivateRagdoll();
+                                        v.myVehicleIndex = gridIndex;
+                                        v.xCell = x; v.yCell = y;
+                                        v._cityMaker = _cityMaker;
+                                        v.player = player;
+                                        v.halted = false;
                                         vehicle.name = "Human " + Time.time;
-                                        v1.currentTarget = node.humanSpawns[(whichSpawn % node.humanSpawns.Length)].GetComponent<GoalData>().nextGoal;
-                                        v1.transform.LookAt(v1.currentTarget.transform.position);
-                                        v1.transform.localEulerAngles = new Vector3(0f, v1.transform.localEulerAngles.y, 0f);
+                                        v.currentTarget = node.humanSpawns[(whichSpawn % node.humanSpawns.Length)].GetComponent<GoalData>().nextGoal;
+                                        v.transform.LookAt(v.currentTarget.transform.position);
+                                        v.transform.localEulerAngles = new Vector3(0f, v.transform.localEulerAngles.y, 0f);
                                     }
                                 }
                             }
@@ -799,8 +797,8 @@ public class RoadPopulator : MonoBehaviour
                 }
                 else
                 {
-                    int xDiff = xCell - (int)spawnedCars[i].GetComponent<AutoVehicle>().xCell;
-                    int yDiff = yCell - (int)spawnedCars[i].GetComponent<AutoVehicle>().yCell;
+                    int xDiff = xCell - spawnedCars[i].GetComponent<AutoVehicle>().xCell;
+                    int yDiff = yCell - spawnedCars[i].GetComponent<AutoVehicle>().yCell;
                     // Agents more than roadDrawRadius cells away on either axis are removed,
                     // matching the drawn square; otherwise carDespawnDistance also applies.
                     if (xDiff > roadDrawRadius || xDiff < -roadDrawRadius || yDiff > roadDrawRadius || yDiff < -roadDrawRadius)
@@ -823,8 +821,8 @@ public class RoadPopulator : MonoBehaviour
         { //remove old bikes!
             for (int i = 0; i < spawnedBikes.Count; i++)
             {
-                int xDiff = xCell - (int)spawnedBikes[i].GetComponent<AutoVehicle>().xCell;
-                int yDiff = yCell - (int)spawnedBikes[i].GetComponent<AutoVehicle>().yCell;
+                int xDiff = xCell - spawnedBikes[i].GetComponent<AutoVehicle>().xCell;
+                int yDiff = yCell - spawnedBikes[i].GetComponent<AutoVehicle>().yCell;
                 if (xDiff > roadDrawRadius || xDiff < -roadDrawRadius || yDiff > roadDrawRadius || yDiff < -roadDrawRadius)
                 {
                     DespawnBike(i);
@@ -844,8 +842,8 @@ public class RoadPopulator : MonoBehaviour
         { //remove old humans!
             for (int i = 0; i < spawnedHumans.Count; i++)
             {
-                int xDiff = xCell - (int)spawnedHumans[i].GetComponent<AutoVehicle>().xCell;
-                int yDiff = yCell - (int)spawnedHumans[i].GetComponent<AutoVehicle>().yCell;
+                int xDiff = xCell - spawnedHumans[i].GetComponent<AutoVehicle>().xCell;
+                int yDiff = yCell - spawnedHumans[i].GetComponent<AutoVehicle>().yCell;
                 if (xDiff > roadDrawRadius || xDiff < -roadDrawRadius || yDiff > roadDrawRadius || yDiff < -roadDrawRadius)
                 {
                     DespawnHuman(i);

@@ -332,7 +332,7 @@ public class AutoVehicle : MonoBehaviour {
                 turnMomentum = 0;
                 transform.eulerAngles = _looker.transform.eulerAngles;
             }
-            momentum = Mathf.Clamp(momentum + Time.deltaTime * 1f, 0, 1);
+            momentum = Mathf.Clamp(momentum + Time.deltaTime, 0, 1);
         }
         if (halt)
         {
@@ -356,10 +356,10 @@ public class AutoVehicle : MonoBehaviour {
         {
             // Turn rate scales with the error, with 45 degrees counting as full; the clamp keeps
             // at least 10 percent of turnSpeed.
-            float le = d / 45f;
-            if (le < 0)
-                le *= -1;
-            transform.localEulerAngles += new Vector3(0, Mathf.Clamp(le,0.1f,1) * turnSpeed * turnMomentum*Time.deltaTime, 0);
+            float turnScale = d / 45f;
+            if (turnScale < 0)
+                turnScale *= -1;
+            transform.localEulerAngles += new Vector3(0, Mathf.Clamp(turnScale,0.1f,1) * turnSpeed * turnMomentum*Time.deltaTime, 0);
         }
 
         if (momentum!=0)
