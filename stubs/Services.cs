@@ -16,11 +16,9 @@ namespace UnityEngine
     {
         static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
         readonly Task<string> fetch;
-        public readonly string url;
 
         public WWW(string url)
         {
-            this.url = url;
             if (url.StartsWith("file://"))
                 fetch = Task.FromResult(File.ReadAllText(new Uri(url).LocalPath));
             else

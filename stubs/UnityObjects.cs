@@ -40,8 +40,6 @@ namespace UnityEngine
         }
 
         public static T Instantiate<T>(T original) where T : Object { return Instantiate(original, null, false, Vector3.zero, Quaternion.identity); }
-        public static T Instantiate<T>(T original, Transform parent) where T : Object { return Instantiate(original, parent, false, Vector3.zero, Quaternion.identity); }
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object { return Instantiate(original, null, true, position, rotation); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object { return Instantiate(original, parent, true, position, rotation); }
 
         static T Instantiate<T>(T original, Transform parent, bool place, Vector3 position, Quaternion rotation) where T : Object
@@ -155,7 +153,6 @@ namespace UnityEngine
         public Transform transform { get; private set; }
         public GameObject gameObject { get { return this; } }
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, true)
         {
             Engine.Activate(this);
@@ -213,23 +210,12 @@ namespace UnityEngine
                 if (c is T t && !c.destroyed) return t;
             return default(T);
         }
-        public Component GetComponent(Type type)
-        {
-            foreach (Component c in components)
-                if (type.IsInstanceOfType(c) && !c.destroyed) return c;
-            return null;
-        }
         public T[] GetComponents<T>()
         {
             var list = new List<T>();
             foreach (Component c in components)
                 if (c is T t && !c.destroyed) list.Add(t);
             return list.ToArray();
-        }
-        public T GetComponentInChildren<T>()
-        {
-            T[] all = GetComponentsInChildren<T>();
-            return all.Length > 0 ? all[0] : default(T);
         }
         public T[] GetComponentsInChildren<T>()
         {
@@ -263,11 +249,8 @@ namespace UnityEngine
         public string tag { get { return _gameObject.tag; } set { _gameObject.tag = value; } }
         public bool CompareTag(string tag) { return _gameObject.CompareTag(tag); }
         public T GetComponent<T>() { return _gameObject.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return _gameObject.GetComponent(type); }
         public T[] GetComponents<T>() { return _gameObject.GetComponents<T>(); }
-        public T GetComponentInChildren<T>() { return _gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return _gameObject.GetComponentsInChildren<T>(); }
-        public void SendMessage(string methodName) { _gameObject.SendMessage(methodName); }
     }
 
     public class Behaviour : Component
@@ -284,7 +267,6 @@ namespace UnityEngine
                     Engine.Call(mb, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled { get { return _enabled && gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour
@@ -308,15 +290,9 @@ namespace UnityEngine
             foreach (Coroutine co in coroutines.ToArray()) co.Stop();
             coroutines.Clear();
         }
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.Stop();
-            coroutines.Remove(routine);
-        }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         Vector3 _localPosition = Vector3.zero;
         Quaternion _localRotation = Quaternion.identity;
@@ -385,7 +361,6 @@ namespace UnityEngine
             Vector3 local = Quaternion.Inverse(rotation) * (p - position);
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public void LookAt(Transform target) { LookAt(target.position); }
@@ -400,7 +375,6 @@ namespace UnityEngine
             get { return _parent; }
             set { SetParent(value, true); }
         }
-        public void SetParent(Transform newParent) { SetParent(newParent, true); }
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
             if (newParent == _parent) return;
@@ -430,14 +404,5 @@ namespace UnityEngine
             for (Transform t = this; t != null; t = t._parent) if (t == other) return true;
             return false;
         }
-        public Transform root { get { Transform t = this; while (t._parent != null) t = t._parent; return t; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public Transform Find(string childName)
-        {
-            foreach (Transform c in children) if (c.name == childName) return c;
-            return null;
-        }
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
     }
 }

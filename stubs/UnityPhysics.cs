@@ -57,7 +57,6 @@ namespace UnityEngine
         }
         /// <summary>The box in the object's own space; zero size means no box.</summary>
         internal virtual Bounds LocalBox() { return new Bounds(Vector3.zero, Vector3.one); }
-        public Bounds bounds { get { return Physics.WorldBox(this); } }
         internal bool Live { get { return _enabled && !destroyed && gameObject.activeInHierarchy && !(this is WheelCollider); } }
     }
 
@@ -79,7 +78,7 @@ namespace UnityEngine
 
     public class WheelCollider : Collider
     {
-        public float motorTorque, brakeTorque, steerAngle, radius = 0.5f;
+        public float motorTorque, brakeTorque, steerAngle;
         public void GetWorldPose(out Vector3 pos, out Quaternion quat)
         {
             pos = transform.position;
@@ -93,14 +92,12 @@ namespace UnityEngine
         public Vector3 relativeVelocity { get; internal set; }
         public GameObject gameObject { get { return collider.gameObject; } }
         public Transform transform { get { return collider.transform; } }
-        public Rigidbody rigidbody { get { return collider.attachedRigidbody; } }
     }
 
     public struct RaycastHit
     {
         public Collider collider { get; internal set; }
         public float distance { get; internal set; }
-        public Vector3 point { get; internal set; }
         public Transform transform { get { return collider == null ? null : collider.transform; } }
     }
 
@@ -330,7 +327,7 @@ namespace UnityEngine
                 if (RayBox(ray, WorldBox(c), out float d) && d <= maxDistance && d < best)
                 {
                     best = d;
-                    hitInfo = new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d) };
+                    hitInfo = new RaycastHit { collider = c, distance = d };
                 }
             }
             return hitInfo.collider != null;
@@ -349,7 +346,7 @@ namespace UnityEngine
                 bool inside = Contains(b, origin);
                 float d = 0;
                 if (inside || (RayBox(ray, b, out d) && d <= maxDistance))
-                    hits.Add(new RaycastHit { collider = c, distance = inside ? 0 : d, point = origin });
+                    hits.Add(new RaycastHit { collider = c, distance = inside ? 0 : d });
             }
             return hits.ToArray();
         }

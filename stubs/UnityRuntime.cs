@@ -12,11 +12,10 @@ namespace UnityEngine
         public static float time, deltaTime, fixedTime, timeScale = 1f;
         public static float fixedDeltaTime = 0.02f;
         public static int frameCount;
-        static float levelLoadTime;
-        public static float timeSinceLevelLoad { get { return time - levelLoadTime; } }
+        public static float timeSinceLevelLoad { get { return time; } }
         internal static void Reset()
         {
-            time = deltaTime = fixedTime = levelLoadTime = 0f;
+            time = deltaTime = fixedTime = 0f;
             timeScale = 1f;
             frameCount = 0;
         }
@@ -68,9 +67,7 @@ namespace UnityEngine
         public static bool GetKeyUp(KeyCode key) { return up.Contains(key); }
         public static bool GetMouseButton(int button) { return held.Contains(KeyCode.Mouse0 + button); }
         public static bool GetMouseButtonDown(int button) { return down.Contains(KeyCode.Mouse0 + button); }
-        public static bool GetMouseButtonUp(int button) { return up.Contains(KeyCode.Mouse0 + button); }
         public static bool anyKey { get { return held.Count > 0; } }
-        public static bool anyKeyDown { get { return down.Count > 0; } }
 
         /// <summary>"Horizontal" follows Left/Right and "Vertical" follows Down/Up: -1, 0 or 1.</summary>
         public static float GetAxisRaw(string axisName)
@@ -142,7 +139,6 @@ namespace UnityEngine
             Values[key] = value;
             Save();
         }
-        public static void DeleteAll() { Values.Clear(); Save(); }
         public static void Save()
         {
             var lines = new List<string>();
@@ -165,19 +161,13 @@ namespace UnityEngine
             messages.Add(text);
             if (logToConsole) Console.WriteLine(text);
         }
-        public static void LogWarning(object message) { Log(message); }
         public static void LogError(object message) { Log(message); }
         public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
     }
 
     public static class Handheld
     {
-        public static int vibrations;
-        public static void Vibrate()
-        {
-            vibrations++;
-            Debug.Log("Vibrate");
-        }
+        public static void Vibrate() { Debug.Log("Vibrate"); }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
