@@ -44,8 +44,8 @@ public static class Program
     static void Report(Scene scene, string when)
     {
         PlayerController p = scene.player;
-        Console.WriteLine(string.Format("[{0,6:F2}s] {1}: seed {2}, rider at {3}, momentum {4:F2}, {5} {6}, level {7}, status '{8}', road pieces {9}, cars {10}, bikes {11}, people {12}",
+        Console.WriteLine("[{0,6:F2}s] {1}: seed {2}, rider at {3}, momentum {4:F2}, {5} {6}, level {7}, status '{8}', road pieces {9}, cars {10}, bikes {11}, people {12}",
             Time.time, when, scene.city.randomSeed, p.transform.position, p.momentum, p.speedText.text, p.kmText.text, p.currentLevel,
-            p.statusText.text, scene.roads.activeCellObjects.Count, scene.roads.spawnedCars.Count, scene.roads.spawnedBikes.Count, scene.roads.spawnedHumans.Count));
+            p.statusText.text, scene.roads.activeCellObjects.Count, scene.roads.spawnedCars.Count, scene.roads.spawnedBikes.Count, scene.roads.spawnedHumans.Count);
     }
 }

@@ -3,7 +3,6 @@
 // reference between the game's scripts wired explicitly. The start (Program.cs) and the tests
 // build the same scene through Scene.Build.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;

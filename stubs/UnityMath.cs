@@ -459,7 +459,7 @@ namespace UnityEngine
 
         public static float PerlinNoise(float x, float y)
         {
-            double fx = Math.Floor((double)x), fy = Math.Floor((double)y);
+            double fx = Math.Floor(x), fy = Math.Floor(y);
             int xi = (int)((long)fx & 255), yi = (int)((long)fy & 255);
             double dx = x - fx, dy = y - fy;
             double u = Fade(dx), v = Fade(dy);

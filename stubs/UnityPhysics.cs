@@ -212,9 +212,7 @@ namespace UnityEngine
                         var pair = (a, b);
                         now.Add(pair);
                         if (touching.Contains(pair)) continue;
-                        Collider ca = a, cb = b;
-                        Rigidbody rother = other;
-                        pending.Add(() => Contact(ca, rb, cb, rother, trigger));
+                        pending.Add(() => Contact(a, rb, b, other, trigger));
                     }
                 }
             }

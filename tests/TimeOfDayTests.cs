@@ -6,7 +6,7 @@ public class TimeOfDayTests : GameTest
 {
     int StreetLightsOn(bool on)
     {
-        return scene.roads.activeCellObjects.Select(c => c.GetComponent<TrafficNode>()).Count(n => n && n.streetLights && n.streetLights.activeSelf == on);
+        return scene.roads.activeCellObjects.Count(n => n && n.streetLights && n.streetLights.activeSelf == on);
     }
 
     /// <summary>Sets the time of day and steps the frame that applies it.</summary>
@@ -40,7 +40,7 @@ public class TimeOfDayTests : GameTest
             Assert.Equal(night, tod.lightState);
             Assert.Equal(night, player._ragdollController.frontBikeLight.activeSelf);
             Assert.Equal(night, player._ragdollController.rearBikeLight.activeSelf);
-            Engine.Run(scene.roads.activeCellObjects[0].GetComponent<TrafficNode>().checkLightInterval + 0.05f);
+            Engine.Run(scene.roads.activeCellObjects[0].checkLightInterval + 0.05f);
             Assert.Equal(0, StreetLightsOn(!night));
             Assert.NotEqual(0, StreetLightsOn(night));
         }
