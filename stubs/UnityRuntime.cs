@@ -149,7 +149,7 @@ namespace UnityEngine
 
     public static class Debug
     {
-        /// <summary>Whether messages go to standard output; they are always kept in messages.</summary>
+        /// <summary>Whether messages go to standard output; messages keeps them, dropping the oldest 1000 once it holds over 5000.</summary>
         public static bool logToConsole = true;
         public static readonly List<string> messages = new List<string>();
         internal static void Reset() { messages.Clear(); }

@@ -5,7 +5,7 @@ using Xunit;
 
 public class CheckpointTests : GameTest
 {
-    /// <summary>Moves a collider onto the rider and steps a frame.</summary>
+    /// <summary>Steps a frame with a collider 100 units above the rider, then moves it onto the rider and steps another.</summary>
     void Touch(GameObject target)
     {
         target.transform.position = player.transform.position + new Vector3(0, 100, 0);

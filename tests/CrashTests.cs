@@ -67,7 +67,7 @@ public class CrashTests : GameTest
         Assert.Equal("FlippedOver", LastEvent("crashed")["crashedInto"]);
     }
 
-    /// <summary>A body (half as long as given) moved into the rider's front box in one step, at the given speed.</summary>
+    /// <summary>A body of the given half-length moved into the rider's front box in one step, at the given speed.</summary>
     GameObject Hit(GameObject obstacle, float halfLength, float speed)
     {
         Rigidbody rb = obstacle.GetComponent<Rigidbody>() ?? obstacle.AddComponent<Rigidbody>();
