@@ -24,16 +24,20 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         readonly int w, h;
+        Color[] pixels;
         public Texture2D(int width, int height, TextureFormat format, bool mipChain)
         {
             w = width; h = height;
+            pixels = new Color[width * height];
         }
         public override int width { get { return w; } }
         public override int height { get { return h; } }
         public void SetPixels(Color[] colors)
         {
-            if (colors.Length != w * h) throw new ArgumentException("Array size must be at least width*height");
+            if (colors.Length != pixels.Length) throw new ArgumentException("Array size must be at least width*height");
+            pixels = (Color[])colors.Clone();
         }
+        public Color GetPixel(int x, int y) { return pixels[y * w + x]; }
         public void ClearRequestedMipmapLevel() { }
         public void Apply(bool updateMipmaps) { }
     }
@@ -94,7 +98,10 @@ namespace UnityEngine
         }
     }
     public class MeshRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer { }
+    public class SkinnedMeshRenderer : Renderer
+    {
+        public Mesh sharedMesh;
+    }
 
     public class MeshFilter : Component
     {
@@ -158,7 +165,10 @@ namespace UnityEngine
 
     public class LODGroup : Component
     {
-        public void SetLODs(LOD[] value) { }
+        LOD[] lods = new LOD[0];
+        public int lodCount { get { return lods.Length; } }
+        public void SetLODs(LOD[] value) { lods = (LOD[])value.Clone(); }
+        public LOD[] GetLODs() { return (LOD[])lods.Clone(); }
         public void RecalculateBounds() { }
     }
 
@@ -170,9 +180,17 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
+        readonly Dictionary<string, float> floats = new Dictionary<string, float>();
         public float speed = 1f;
-        public void Play(string stateName, int layer, float normalizedTime) { }
-        public void SetFloat(string name, float value) { }
+        public string currentState = "";
+        public float normalizedTime;
+        public void Play(string stateName, int layer, float normalizedTime)
+        {
+            currentState = stateName;
+            this.normalizedTime = normalizedTime;
+        }
+        public void SetFloat(string name, float value) { floats[name] = value; }
+        public float GetFloat(string name) { return floats.TryGetValue(name, out var v) ? v : 0f; }
     }
 
     public class AudioClip : Object
