@@ -7,8 +7,8 @@ public class BikeCollider : MonoBehaviour
     void OnCollisionEnter(Collision collision)
     {
         // Impact speed of this collision.
-        float smach = collision.relativeVelocity.magnitude;
+        float impactSpeed = collision.relativeVelocity.magnitude;
         
-        print("COLLISION WITH VELOCITY OF " + smach);
+        print("COLLISION WITH VELOCITY OF " + impactSpeed);
     }
 }

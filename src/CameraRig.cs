@@ -75,7 +75,7 @@ public class CameraRig : MonoBehaviour
             // Height over width, or width over height, above 2.15 counts as a tall narrow screen
             // in either orientation. For example 1125x2436 gives 2.165, which passes. A screen no
             // longer than 4:3 either way, such as a tablet's, counts as the tablet shape.
-            if(((float)Screen.height / (float)Screen.width)> 2.15f || ((float)Screen.width/ (float)Screen.height) > 2.15f)
+            if(screenAspect > 2.15f || screenAspectB > 2.15f)
             {
                 iphoneXratio = true;
             }

@@ -39,7 +39,7 @@ GameObject InstantiateFromPrefab()
 {
 	prefab.SetActive(true);
 	
-	GameObject clone = Instantiate (prefab, Vector3.zero, Quaternion.identity, gameObject.transform) as GameObject;
+	GameObject clone = Instantiate (prefab, Vector3.zero, Quaternion.identity, gameObject.transform);
 		poolObjects.Add(clone);
 		clone.transform.localPosition = Vector3.zero;
 		// Every clone made in Start gets the same suffix, because poolSize only changes in

@@ -84,11 +84,9 @@ public class SettingsMenu : MonoBehaviour {
                 case buttonType.fps:
                     
                     if (clickNext) {
-                        int _whichFPS = _saveData.whichFPS;
                         // Cycles 0, 1, 0. 0 means 60 fps and 1 means 30 fps. Any other stored
                         // value changes neither the label nor the frame rate.
-                        _whichFPS = (_whichFPS + 1) % 2;
-                        _saveData.whichFPS = _whichFPS;
+                        _saveData.whichFPS = (_saveData.whichFPS + 1) % 2;
                     }
 
                     switch(_saveData.whichFPS)
