@@ -172,8 +172,7 @@ public class Scene
         cityRoot = Obj("City");
         city = Add<CityMaker>(cityRoot);
         colours = Add<ColourSet>(cityRoot);
-        GameObject roadsObject = Obj("Roads");
-        roads = Add<RoadPopulator>(roadsObject);
+        roads = Add<RoadPopulator>(Obj("Roads"));
         countryside = Add<OutsideWorldCells>(Obj("Countryside"));
         cameraRig = Obj("CameraRig");
         camRig = Add<CameraRig>(cameraRig);
@@ -293,7 +292,7 @@ public class Scene
         var sfx = Add<SFXsounds>(playerObject);
         sfx._audioSource = audio;
         sfx.soundClips = new AudioClip[6];
-        for (int i = 0; i < 6; i++) sfx.soundClips[i] = Clip("sfx " + i, 1f);
+        for (int i = 0; i < sfx.soundClips.Length; i++) sfx.soundClips[i] = Clip("sfx " + i, 1f);
         player._sfx = sfx;
 
         player.simpleColliderFront = Obj("SimpleColliderFront", playerObject, new Vector3(0, 0, 0.35f));
@@ -342,7 +341,7 @@ public class Scene
         player.generativeCity = cityRoot;
         player.supportTexts = new[] { "Keep your eyes on the road.", "Watch out for opening doors.", "Pedestrians cross anywhere.", "The night is dark.", "Almost there." };
         player.levelTextBlocks = new string[10];
-        for (int i = 0; i < 10; i++) player.levelTextBlocks[i] = "Section text " + (i + 1);
+        for (int i = 0; i < player.levelTextBlocks.Length; i++) player.levelTextBlocks[i] = "Section text " + (i + 1);
         player.rearSkidMark = Obj("RearSkidMark", tilt);
         var skid = Add<TireSkid>(player.rearSkidMark);
         skid.trail = Add<TrailRenderer>(player.rearSkidMark);
@@ -383,7 +382,7 @@ public class Scene
         ragdoll._rigidbodies = new Rigidbody[2];
         ragdoll._colliders = new Collider[2];
         string[] names = { "Torso", "Head" };
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < names.Length; i++)
         {
             GameObject part = Obj(names[i], root, new Vector3(0, 0.9f + 0.6f * i, 0));
             ragdoll._rigidbodies[i] = Add<Rigidbody>(part);
@@ -540,7 +539,7 @@ public class Scene
         roads.maxHumans = 10;
         roads.roadPiecePools = new ObjectPool[9];
         roads.prefabs = new GameObject[9];
-        for (int type = 1; type <= 8; type++)
+        for (int type = 1; type < roads.roadPiecePools.Length; type++)
         {
             var pool = Add<ObjectPool>(Obj("RoadPool " + type, roads.gameObject));
             pool.prefab = RoadPiece(type, pool);
@@ -584,14 +583,14 @@ public class Scene
         node.humanSpawns = Waypoints(piece, "HumanWaypoint", 0.45f, AutoVehicle.aiType.human);
         node.parkingGroup = Obj("ParkingGroup", piece, null, false);
         node.parkingVehicles = new GameObject[2];
-        for (int i = 0; i < 2; i++) node.parkingVehicles[i] = ParkedCar(node.parkingGroup, new Vector3(i == 0 ? 0.4f : -0.4f, 0, 0.4f));
+        for (int i = 0; i < node.parkingVehicles.Length; i++) node.parkingVehicles[i] = ParkedCar(node.parkingGroup, new Vector3(i == 0 ? 0.4f : -0.4f, 0, 0.4f));
         return piece;
     }
 
     GameObject[] Waypoints(GameObject piece, string name, float side, AutoVehicle.aiType user)
     {
         var points = new GameObject[2];
-        for (int i = 0; i < 2; i++)
+        for (int i = 0; i < points.Length; i++)
         {
             points[i] = Obj(name + " " + i, piece, new Vector3(i == 0 ? side : -side, 0.01f, i == 0 ? -0.3f : 0.3f));
             points[i].transform.localEulerAngles = new Vector3(0, i == 0 ? 0 : 180, 0);
